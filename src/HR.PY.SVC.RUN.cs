@@ -52,7 +52,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
             // Takes every assignment of the employee that starts on or before the last day of the
             // pay month; dates are yyyyMMdd strings, so ordinal comparison follows date order.
-            dataAssignmentReverseAwalToPeriod = PYCACHE.hr_md_emp_md0002.AsParallel().Where(x => x.employee_id == payUser.Nik && x.start_date.CompareTo(stEndPeriodPay) <= 0).ToList();
+            dataAssignmentReverseAwalToPeriod = PYCACHE.hr_md_emp_md0002.AsParallel().Where(x => x.emp_id == payUser.EmpID && x.start_date.CompareTo(stEndPeriodPay) <= 0).ToList();
             masaKerja = dataAssignmentReverseAwalToPeriod.AsParallel().Where(x => x.assignment_class == "MSK").FirstOrDefault();
             awalTahun = periodRun.Substring(0, 4) + "0101";
 

@@ -28,7 +28,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         .Where(x => x.landscape == landscape)
                         .ToList();
                 // A missing or empty parameter yields an empty string, never null.
-                value = PayrollParamConf.AsParallel().Where(x => x.param == payParam).Select(x => x.value).FirstOrDefault();
+                value = PayrollParamConf.AsParallel().Where(x => x.pay_param == payParam).Select(x => x.value).FirstOrDefault();
                 return string.IsNullOrEmpty(value) ? "" : value;
             }
         }

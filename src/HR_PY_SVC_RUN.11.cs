@@ -13,7 +13,7 @@ using SoldeVex.ZentaRa.Product.Core.BusinessComponent.ServiceContract;
 
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Configuration;
 
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;

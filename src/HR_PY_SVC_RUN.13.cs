@@ -321,7 +321,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumRegNetIncomeWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
                         && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.pay_period_month)
                     .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 // Cumulative amounts are stored as strings. A missing record (null) or an empty
@@ -345,7 +345,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumIrregNetIncomeWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
                         && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.pay_period_month)
                     .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumTotPrevAwalTahunIrregIncome = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
@@ -369,7 +369,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     .Where(x => x.cum_wt_code == cumRegNetIncomeWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                         && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
                         && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.pay_period_month)
                     .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumTotPrevRegIncome = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
@@ -397,7 +397,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 					.Where(x => x.cum_wt_code == cumIrregNetIncomeWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
 					&& x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
 					&& x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-					&& x.emp_id == payUser.emp_data.emp_id)
+					&& x.employee_id == payUser.emp_data.emp_id)
 					.OrderByDescending(x => x.pay_period_month)
 					.ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumTotPrevIrregIncome = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
@@ -418,7 +418,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumBiayaJabRegWTCode && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevAwalTahunBiayaJabReg = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
             }
@@ -430,7 +430,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumBiayaJabRegWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                         && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevBiayaJabReg = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
 
@@ -445,7 +445,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumRegGrossIncomeWTCode && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevAwalTahunRegGross = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
             }
@@ -457,7 +457,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumRegGrossIncomeWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                         && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevRegGross = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
 
@@ -501,7 +501,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumBiayaJabIrregWTCode && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevAwalTahunBiayaJabIrreg = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
             }
@@ -513,7 +513,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumBiayaJabIrregWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                         && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevBiayaJabIrreg = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
 
@@ -526,7 +526,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumIrregGrossIncomeWTCode && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevAwalTahunIrregGross = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
             }
@@ -538,7 +538,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumIrregGrossIncomeWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                         && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
                 sumPrevIrregGross = String.IsNullOrEmpty(hr_tr0301_cum) ? 0 : Decimal.Parse(hr_tr0301_cum);
 
@@ -787,7 +787,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                 .Where(x => x.cum_wt_code == cumRegTaxWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
                 && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                && x.emp_id == payUser.emp_data.emp_id)
+                && x.employee_id == payUser.emp_data.emp_id)
                 .OrderByDescending(x => x.pay_period_month)
                 .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
 
@@ -812,7 +812,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                         .Where(x => x.cum_wt_code == cumIrregTaxWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
                         && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                        && x.emp_id == payUser.emp_data.emp_id)
+                        && x.employee_id == payUser.emp_data.emp_id)
                         .OrderByDescending(x => x.pay_period_month)
                         .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
 
@@ -836,7 +836,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 .Where(x => x.cum_wt_code == cumRegTaxWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                  && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
                 && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                 && x.emp_id == payUser.emp_data.emp_id)
+                 && x.employee_id == payUser.emp_data.emp_id)
                 .OrderByDescending(x => x.pay_period_month)
                 .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
 
@@ -862,7 +862,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 .Where(x => x.cum_wt_code == cumIrregTaxWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                  && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
                 && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
-                 && x.emp_id == payUser.emp_data.emp_id)
+                 && x.employee_id == payUser.emp_data.emp_id)
                 .OrderByDescending(x => x.pay_period_month)
                 .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
 

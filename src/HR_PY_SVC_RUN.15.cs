@@ -8,7 +8,7 @@ using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using System.Data;
 using SoldeVex.ZentaRa.Product.HR.SysData;
 using System.Data.Common;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Data.Entity;
 using System.Xml.Serialization;
 using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;

@@ -3,10 +3,10 @@ using System.Linq;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
 using SoldeVex.ZentaRa.Product.Core.DataContract;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 using System.Data;
-using System.Data.Objects.DataClasses;
+using System.Data.Entity.Core.Objects.DataClasses;
 using EFExtensions;
 using log4net;
 

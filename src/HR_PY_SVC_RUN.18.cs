@@ -15,7 +15,7 @@ using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.WebState;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 using log4net;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using SoldeVex.ZentaRa.Product.HR.SQLCLRComponent.SQLUtil;
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using SoldeVex.Core.Util;

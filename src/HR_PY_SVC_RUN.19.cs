@@ -20,7 +20,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 {
     public partial class HR_PY_SVC_RUN
     {
-        public string _landscape { get; set; }
 
         /// <summary>
         /// Returns "S" when nothing stands out, or "W" with action "1" so the caller can ask the

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Data.Common;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Data.OleDb;
 using dt = System.Data;
 using System.Xml.Xsl;
@@ -23,7 +23,7 @@ using System.Threading;
 using System.Collections.Concurrent;
 using System.Web;
 using System.Data.SqlClient;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Xml.Serialization;
 using eFEXT = EFExtensions;
 

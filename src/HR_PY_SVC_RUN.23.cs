@@ -190,6 +190,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
             public List<hr_tr0301_cum_new> cumPayroll { get; set; }
 
+            public hr_md_emp_md0001 emp_data { get; set; }
+
+            public PayRun hr_pay_run { get; set; }
+
             #region (+) Realese 2018-02-12 - New Functionality - hr_cu0007, hr_cu0008, hr_cu0009
             public List<BPJSCap> BPJSCap { get; set; }
             #endregion

@@ -3,7 +3,7 @@ using System.Web;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data.Entity;
-using System.Data.Objects.SqlClient;
+using System.Data.Entity.SqlServer;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.SqlServer.Server;

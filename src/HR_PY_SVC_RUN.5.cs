@@ -15,7 +15,7 @@ using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Util;
 using System.Xml;
 
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Xml.Serialization;
 
 namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent

@@ -9,7 +9,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.Configuration;
 using EFExtensions;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Data;
 using SoldeVex.ZentaRa.Product.HR.WebComponent.WebState;
 

@@ -3,7 +3,7 @@ using SoldeVex.Core.Util;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Objects;
+using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Reflection;
 using SoldeVex.ZentaRa.Product.Core.BusinessComponent;
