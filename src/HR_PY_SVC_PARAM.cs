@@ -87,6 +87,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                        item.payroll_period = _payroll_period;
                        item.year = year_now;
                        item.month = month_now;
+                       item.month_id = month_now;
                        item.start_date = start_date_str;
                        item.end_date = end_date_str;
 
@@ -134,6 +135,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                        item.payroll_period = _payroll_period;
                        item.year = year_now;
                        item.month = month_now;
+                       item.month_id = month_now;
                        item.start_date = start_date_str;
                        item.end_date = end_date_str;
 

@@ -320,7 +320,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 // Records are ordered by pay month and then by run month, newest first.
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumRegNetIncomeWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                        && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                         && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.pay_period_month)
                     .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -344,7 +344,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumIrregNetIncomeWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                        && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                         && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.pay_period_month)
                     .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -368,7 +368,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                     .Where(x => x.cum_wt_code == cumRegNetIncomeWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                         && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                        && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                        && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                         && x.employee_id == payUser.emp_data.emp_id)
                     .OrderByDescending(x => x.pay_period_month)
                     .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -396,7 +396,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
 					.Where(x => x.cum_wt_code == cumIrregNetIncomeWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
 					&& x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-					&& x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+					&& x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
 					&& x.employee_id == payUser.emp_data.emp_id)
 					.OrderByDescending(x => x.pay_period_month)
 					.ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -786,7 +786,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                 .Where(x => x.cum_wt_code == cumRegTaxWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                 && x.employee_id == payUser.emp_data.emp_id)
                 .OrderByDescending(x => x.pay_period_month)
                 .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -811,7 +811,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             {
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                         .Where(x => x.cum_wt_code == cumIrregTaxWTCode && x.pay_period_year == dateStartYear.Substring(0, 4) && x.pay_period_month == monthBeforeAwalPenyetahunan && x.run_period_year == payUser.hr_pay_run.run_year
-                        && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                        && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                         && x.employee_id == payUser.emp_data.emp_id)
                         .OrderByDescending(x => x.pay_period_month)
                         .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -835,7 +835,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                 .Where(x => x.cum_wt_code == cumRegTaxWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                  && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                  && x.employee_id == payUser.emp_data.emp_id)
                 .OrderByDescending(x => x.pay_period_month)
                 .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();
@@ -861,7 +861,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 var hr_tr0301_cum = payUser.cumPayroll.AsParallel()
                 .Where(x => x.cum_wt_code == cumIrregTaxWTCode && x.pay_period_year == payUser.hr_pay_run.period_year && x.pay_period_month == monthBeforeAwalPeriodPay
                  && x.run_period_year == payUser.hr_pay_run.system_period_from.ToString().Substring(0, 4)
-                && x.run_period_month.Substring(4, 2).CompareTo(dateStartYear.Substring(4, 2)) >= 0
+                && x.run_period_month.CompareTo(dateStartYear.Substring(4, 2)) >= 0
                  && x.employee_id == payUser.emp_data.emp_id)
                 .OrderByDescending(x => x.pay_period_month)
                 .ThenByDescending(x => x.run_period_month).Select(x => x.amount).FirstOrDefault();

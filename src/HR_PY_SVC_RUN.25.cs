@@ -38,11 +38,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             }
         }
 
-        private void RunningPayroll(ZentaRaEntities db, System.Data.Common.DbTransaction trans, PayrollDataUser user, bool simulate, PayrollDataCache PYCACHE, ref PayrollLog log)
-        {
-            throw new NotImplementedException();
-        }
-
         /// <summary>
         /// One wage type of the configuration with the given amount as rate and amount.
         /// </summary>

@@ -59,6 +59,14 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             monthIrregTaxCode = GetPayrollParam(sPeriod, ePeriod, "MONTHIREGTAX");
             monthRegTaxCode = GetPayrollParam(sPeriod, ePeriod, "MONTHREGTAX");
             monthTaxCode = GetPayrollParam(sPeriod, ePeriod, "MONTHTAX");
+            cumRegNetIncomeWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMREGNETINCOME");
+            cumIrregNetIncomeWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMIRREGNETINCOME");
+            cumBiayaJabRegWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMBIAYAJABATANREG");
+            cumBiayaJabIrregWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMBIAYAJABATANIRREG");
+            cumRegGrossIncomeWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMREGGRSINCOME");
+            cumIrregGrossIncomeWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMIREGGRSINCOME");
+            cumRegTaxWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMREGTAX");
+            cumIrregTaxWTCode = GetPayrollParam(sPeriod, ePeriod, "CUMIREGTAX");
 
             netInWTCode = GetPayrollParam(sPeriod, ePeriod, "NETINCOME");
             othDeductWTCode = GetPayrollParam(sPeriod, ePeriod, "OTHDEDUCTTOT");
