@@ -28,4 +28,8 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
   nohup mono stubs/SqlServer/bin/Release/net48/SqlServerStandIn.exe > /tmp/sqlserver-standin.log 2>&1 &
   until (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; do sleep 1; done
 fi
+# --- SMTP stand-in (stubs/Smtp) ---
+
+# --- web start (web/): fastcgi-mono-server4 and nginx ---
+
 echo "started: PostgreSQL, SQL Server stand-in on 127.0.0.1:1433"
