@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts what the payroll component needs on this machine: PostgreSQL 15 with the zentara database
-# (db/schema.sql) and the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:1433.
+# (db/schema.sql, then the other db/*.sql) and the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:1433.
 # RESET_DB=1 drops and recreates the database first.
 set -e
 cd "$(dirname "$0")"
@@ -21,7 +21,9 @@ if [ "${RESET_DB:-}" = 1 ]; then
 fi
 if [ -z "$(su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname='zentara'\"")" ]; then
   psql_admin "-c 'CREATE DATABASE zentara OWNER zentara'"
-  PGPASSWORD=zentara psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U zentara -d zentara -f db/schema.sql
+  for f in db/schema.sql $(ls db/*.sql | grep -v db/schema.sql); do
+    PGPASSWORD=zentara psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U zentara -d zentara -f "$f"
+  done
 fi
 
 if ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
