@@ -61,8 +61,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             dataAssignmentReverseAwalToPeriod = dataAssignmentReverseAwalToPeriod.AsParallel().Where(x => x.start_date.CompareTo(awalTahun) <= 0)
                 .OrderByDescending(x => x.start_date).ToList();
 
-            // First throws when no assignment starts on or before 1 January of the run year.
-            hr_md_emp_md0002 dataAssignmentLastStartTaxOffice = dataAssignmentReverseAwalToPeriod.First();
+            // An employee hired after 1 January of the run year takes the first assignment of the year.
+            hr_md_emp_md0002 dataAssignmentLastStartTaxOffice = dataAssignmentReverseAwalToPeriod.FirstOrDefault() ?? PYCACHE.hr_md_emp_md0002.Where(x => x.emp_id == payUser.EmpID && x.start_date.CompareTo(stEndPeriodPay) <= 0).OrderBy(x => x.start_date).First();
 
             officeRefs = ent.base_cust_ref_emp_office.Where(x => x.landscape == _landscape).ToList();
             // An office set on the assignment itself wins over the office looked up from its

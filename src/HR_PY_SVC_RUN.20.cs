@@ -165,7 +165,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             decimal totalIncome = Convert.ToDecimal("0.0");
             decimal totalDeduc = Convert.ToDecimal("0.0");
             decimal takeHome = Convert.ToDecimal("0.0");
-              foreach (var item in qry) {
+              foreach (var item in qry.ToList()) {
                  decimal RetroAmount =Convert.ToDecimal("0");
                  // Only the first retro row found for a wage type is added.
                  if (dataRetro.Count() > 0)
@@ -217,7 +217,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
         decimal totalDeduction = Convert.ToDecimal("0.00");
         // Deductions are summed as they are stored and later subtracted from income, so their rows
         // hold positive amounts.
-        foreach (var item in qry2) {
+        foreach (var item in qry2.ToList()) {
                 decimal RetroAmount = Convert.ToDecimal("0");
                 if (dataRetro.Count() > 0)
                 {

@@ -120,6 +120,19 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
         public void SavePayrollExecutionData(PayrollExecutionData _payrollExecutionData)
         {
             DateTime start = DateTime.Now;
+            try
+            {
+                // Written where LoadDataExecution and LoadDataExecutionBefore read it, with their serializer.
+                if (!ReflectionUtil.CacheXmlSerializer.ContainsKey(typeof(PayrollExecutionData)))
+                {
+                    ReflectionUtil.CacheXmlSerializer[typeof(PayrollExecutionData)] = new XmlSerializer(typeof(PayrollExecutionData), new Type[] { });
+                }
+                ReflectionUtil.Instance.SaveObjectListToXMLFile(ReflectionUtil.CacheXmlSerializer[typeof(PayrollExecutionData)], _payrollExecutionData, Path.Combine(HttpContext.Current.Server.MapPath("/Uploads/PayrollLog"), "Payroll_Execution.xml"));
+            }
+            catch (Exception e)
+            {
+                Log.Error(e.Message, e);
+            }
             double span = DateTime.Now.Subtract(start).TotalSeconds;
         }
 

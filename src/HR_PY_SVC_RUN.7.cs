@@ -210,8 +210,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             var start = DateTime.Now;
             try
             {
-                // Releasing the list drops every cached entry held in memory; the forced
+                // The list is written where GetWageTypeCache reads it, then released; the forced
                 // generation-0 collection then reclaims it.
+                if (!ReflectionUtil.CacheXmlSerializer.ContainsKey(typeof(List<WTCache>)))
+                {
+                    ReflectionUtil.CacheXmlSerializer[typeof(List<WTCache>)] = new XmlSerializer(typeof(List<WTCache>), new Type[0]);
+                }
+                ReflectionUtil.Instance.SaveObjectListToXMLFile(ReflectionUtil.CacheXmlSerializer[typeof(List<WTCache>)], WTCacheList, Path.Combine(HttpContext.Current.Server.MapPath("/Uploads/PayrollLog"), "Payroll_Data_wt.xml"));
                 WTCacheList = null;
                 GC.Collect(0, GCCollectionMode.Forced);
                 GC.WaitForPendingFinalizers();

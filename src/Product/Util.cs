@@ -67,7 +67,7 @@ namespace SoldeVex.ZentaRa.Product.HR.WebComponent.Util
         public static Dictionary<string, object> ExtractKeyFromDataMType(string md_type, Dictionary<string, object> data)
         {
             var keys = new Dictionary<string, object>();
-            foreach (var name in new[] { "landscape", "emp_id", "start_date", "end_date" })
+            foreach (var name in new[] { "landscape", "emp_id", "start_date", "end_date", "wage_type" })
             {
                 keys[name] = data.ContainsKey(name) ? data[name] : null;
             }

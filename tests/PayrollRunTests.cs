@@ -1,0 +1,114 @@
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent;
+using SoldeVex.ZentaRa.Product.Core.DataComponent;
+using SoldeVex.ZentaRa.Product.Core.DataContract;
+using Xunit;
+
+namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
+{
+    public class PayrollRunTests
+    {
+        [Fact]
+        public void PayrollExecutionStoresPayTaxAndRunLogOfEachEmployee()
+        {
+            PayrollLandscape.Seed("R6A", "202401");
+            PayrollLandscape.Employee("R6A", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
+            PayrollLandscape.Employee("R6A", "E2", "20240117", "K0", "31000000", null, "202401");
+
+            SolreraResult result = Run("R6A", "202401", false);
+
+            Assert.Equal("Success Data ( 2 / 2 )", Node(result, 0));
+            // E1: BPJS = 4% x (10,000,000 + 1,000,000) = 440,000; gross RG = 11,000,000 + 440,000 = 11,440,000;
+            // FCR = 5% x 11,440,000 = 572,000, capped 500,000; RTI = 10,940,000; ARI = x 12 = 131,280,000;
+            // - PTKP TK0 54,000,000 = 77,280,000; ART = 60,000,000 x 5% + 17,280,000 x 15% = 5,592,000;
+            // MRT = 5,592,000 / 12 = 466,000; THP = 11,440,000 - 466,000 = 10,974,000
+            Assert.Equal(new[] { 10000000m, 1000000m, 440000m, 11440000m, 466000m, 10974000m }, Amounts("R6A", "E1", "1000", "2000", "3100", "RG", "MRT", "THP"));
+            // E2 hired 17 January: basic = 31,000,000 x 15 / 31 days = 15,000,000; BPJS = 4% = 600,000; RG = 15,600,000;
+            // FCR = 500,000 (cap); RTI = 15,100,000; ARI = x 12 = 181,200,000; - PTKP K0 58,500,000 = 122,700,000;
+            // ART = 3,000,000 + 62,700,000 x 15% = 12,405,000; MRT = / 12 = 1,033,750; THP = 15,600,000 - 1,033,750 = 14,566,250
+            Assert.Equal(new[] { 15000000m, 600000m, 15600000m, 1033750m, 14566250m }, Amounts("R6A", "E2", "1000", "3100", "RG", "MRT", "THP"));
+            using (var db = new ZentaRaEntities())
+            {
+                Assert.Equal(new[] { "S", "S" }, db.hr_tr0302.Where(x => x.landscape == "R6A" && x.run_period_year == "2024" && x.run_period_month == "01").OrderBy(x => x.employee_id).Select(x => x.run_status).ToArray());
+                Assert.Equal(new[] { "", "" }, db.hr_md_emp_md0015.Where(x => x.landscape == "R6A").Select(x => x.correction_status).ToArray());
+            }
+        }
+
+        [Fact]
+        public void SimulationCalculatesButStoresNothing()
+        {
+            PayrollLandscape.Seed("R6B", "202401");
+            PayrollLandscape.Employee("R6B", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
+
+            SolreraResult result = Run("R6B", "202401", true);
+
+            Assert.Equal("Success Data ( 1 / 1 )", Node(result, 0));
+            using (var db = new ZentaRaEntities())
+            {
+                Assert.False(db.hr_tr0301_new.Any(x => x.landscape == "R6B"));
+                Assert.False(db.hr_tr0300_new.Any(x => x.landscape == "R6B"));
+                Assert.False(db.hr_tr0302.Any(x => x.landscape == "R6B"));
+                Assert.Equal("C", db.hr_md_emp_md0015.Single(x => x.landscape == "R6B").correction_status);
+            }
+        }
+
+        [Fact]
+        public void AFailingEmployeeIsCountedAndLoggedWhileTheOtherIsPaid()
+        {
+            PayrollLandscape.Seed("R6C", "202401");
+            PayrollLandscape.Employee("R6C", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
+            PayrollLandscape.Employee("R6C", "E2", "20200101", "TK0", "ten million", null, "202401");
+
+            SolreraResult result = Run("R6C", "202401", false);
+
+            Assert.Equal("Success Data ( 1 / 2 )", Node(result, 0));
+            Assert.Equal("Error Data ( 1 / 2 )", Node(result, 1));
+            // as in the first test: THP = 11,440,000 - 466,000
+            Assert.Equal(new[] { 10974000m }, Amounts("R6C", "E1", "THP"));
+            using (var db = new ZentaRaEntities())
+            {
+                var failed = db.hr_tr0302.Single(x => x.landscape == "R6C" && x.employee_id == "E2");
+                Assert.Equal("E", failed.run_status);
+                Assert.Contains("format", failed.run_message);
+                Assert.Equal("S", db.hr_tr0302.Single(x => x.landscape == "R6C" && x.employee_id == "E1").run_status);
+                Assert.False(db.hr_tr0301_new.Any(x => x.landscape == "R6C" && x.employee_id == "E2"));
+            }
+        }
+
+        [Fact]
+        public void PayrollExecutionRefusesWithoutStartedControlOfThePeriod()
+        {
+            TestDb.Add(new hr_tr_payroll_group_maintenance { landscape = "R6D", payroll_group = "G1", status = "F", periode = "202401", retro_limitation = "202401" },
+                new hr_tr_payroll_group_maintenance { landscape = "R6D", payroll_group = "G2", status = "S", periode = "202401", retro_limitation = "202401" });
+
+            Assert.Contains("should be exist", Run("R6D", "202401", false, "G9").message.text);
+            Assert.Contains("not in Start Mode", Run("R6D", "202401", false, "G1").message.text);
+            SolreraResult otherPeriod = Run("R6D", "202402", false, "G2");
+            Assert.False(otherPeriod.success);
+            Assert.Contains("should be same as the period", otherPeriod.message.text);
+        }
+
+        private static SolreraResult Run(string landscape, string period, bool simulate, string payGroup = "G1")
+        {
+            var result = new SolreraResult { success = true };
+            new HR_PY_SVC_RUN(landscape, "tester").PayrollExecution(period, payGroup, "", "", "", "", "", "", false, "", "", simulate, "", new PayrollDataCache(), ref result);
+            return result;
+        }
+
+        private static string Node(SolreraResult result, int index)
+        {
+            return ((HR_PY_SVC_RUN.PayrollLog)((ArrayList)result.data)[index]).text;
+        }
+
+        private static decimal[] Amounts(string landscape, string employee, params string[] wageTypes)
+        {
+            using (var db = new ZentaRaEntities())
+            {
+                var rows = db.hr_tr0301_new.Where(x => x.landscape == landscape && x.employee_id == employee && x.pay_period_year == "2024" && x.pay_period_month == "01").ToList();
+                return wageTypes.Select(w => rows.Where(x => x.wage_type == w).Select(x => decimal.Parse(x.amount, CultureInfo.InvariantCulture)).SingleOrDefault()).ToArray();
+            }
+        }
+    }
+}
