@@ -9,16 +9,11 @@ using Xunit;
 namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
 {
     /// <summary>
-    /// Results, pay scale, tax e-filing and master data checks on stored rows (no payroll run).
-    /// Landscapes R8S, R8M, R8D, R8E.
+    /// Pay scale and master data checks on stored rows (no payroll run); results and tax e-filing on
+    /// a real run are in ClosingAndResultTests. Landscapes R8S, R8M.
     /// </summary>
     public class ResultJobTests
     {
-        static hr_tr0301_new Result(string landscape, string emp, string payMonth, string runMonth, string wageType, string amount)
-        {
-            return new hr_tr0301_new { landscape = landscape, employee_id = emp, pay_period_year = "2024", pay_period_month = payMonth, run_period_year = "2024", run_period_month = runMonth, wage_type = wageType, amount = amount, rate = amount };
-        }
-
         [Fact]
         public void ExtractPScaleSummarySpreadsSummariesOverTheGradesAndRollsBackOnABadGrade()
         {
@@ -100,71 +95,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             var created = Keys("2000");
             created["amount"] = "2000";
             AssertChecks("greater than 2x", "empmd0005", SystUtility.InfotypeMode.Create, null, created);
-        }
-
-        [Fact]
-        public void DelPYResultPersonalRemovesOnlyThatPeriodsResults()
-        {
-            foreach (var row in new[] { new[] { "E1", "01" }, new[] { "E1", "02" }, new[] { "E2", "01" } })
-            {
-                TestDb.Add(new hr_tr0300_new { landscape = "R8D", employee_id = row[0], pay_period_year = "2024", pay_period_month = row[1], run_period_year = "2024", run_period_month = row[1] },
-                    Result("R8D", row[0], row[1], row[1], "1000", "1"),
-                    new hr_tr0301_cum_new { landscape = "R8D", employee_id = row[0], pay_period_year = "2024", pay_period_month = row[1], run_period_year = "2024", run_period_month = row[1], cum_wt_code = "C1", wage_type = "1000", amount = "1" },
-                    new hr_tr0301_retro_new { landscape = "R8D", employee_id = row[0], pay_period_year = "2024", pay_period_month = row[1], run_period_year = "2024", run_period_month = row[1], wage_type = "1000", amount = "1" },
-                    new hr_tr0302 { landscape = "R8D", employee_id = row[0], run_period_year = "2024", run_period_month = row[1], run_status = "S" });
-            }
-            var result = new SolreraResult();
-
-            new HR_PY_SVC_RUN("R8D", "tester").DelPYResultPersonal("E1", "01", "2024", "01", "2024", ref result);
-
-            Assert.True(result.success);
-            var left = new[] { "E1 02", "E2 01" };
-            using (var db = new ZentaRaEntities())
-            {
-                Assert.Equal(left, db.hr_tr0300_new.Where(x => x.landscape == "R8D").ToList().Select(x => x.employee_id + " " + x.pay_period_month).OrderBy(x => x));
-                Assert.Equal(left, db.hr_tr0301_new.Where(x => x.landscape == "R8D").ToList().Select(x => x.employee_id + " " + x.pay_period_month).OrderBy(x => x));
-                Assert.Equal(left, db.hr_tr0301_cum_new.Where(x => x.landscape == "R8D").ToList().Select(x => x.employee_id + " " + x.pay_period_month).OrderBy(x => x));
-                Assert.Equal(left, db.hr_tr0301_retro_new.Where(x => x.landscape == "R8D").ToList().Select(x => x.employee_id + " " + x.pay_period_month).OrderBy(x => x));
-                Assert.Equal(left, db.hr_tr0302.Where(x => x.landscape == "R8D").ToList().Select(x => x.employee_id + " " + x.run_period_month).OrderBy(x => x));
-            }
-        }
-
-        [Fact]
-        public void ESPTReportsTakeGrossAndTaxFromTheLatestRunOfEachPayPeriod()
-        {
-            var codes = new[] { "REGGRS RG", "IREGGRS IG", "TOTGRSINCOME TG", "BIAYAJABATANREG FR", "BIAYAJABATANIRREG FI", "PTKP PT", "ANNTAXABLENCOMETOT AT", "ANNTOTTAX TT", "MONTHTAX MT" };
-            TestDb.Add(codes.Select(c => (object)new hr_cu0307 { landscape = "R8E", pay_param = c.Split(' ')[0], start_date = "20240101", end_date = "99991231", value = c.Split(' ')[1] }).ToArray());
-            TestDb.Add(new hr_md_emp_md0001 { landscape = "R8E", emp_id = "E1", start_date = "20200101", end_date = "99991231", full_name = "Budi" },
-                new hr_md_emp_md0002 { landscape = "R8E", emp_id = "E1", start_date = "20200101", end_date = "99991231", assignment_class = "A", payroll_group = "G1", tax_office = "T1", employee_status = "01" },
-                new hr_md_emp_md0002 { landscape = "R8E", emp_id = "E2", start_date = "20200101", end_date = "99991231", assignment_class = "A", payroll_group = "G2", tax_office = "T1", employee_status = "01" },
-                new hr_md_emp_md0003 { landscape = "R8E", emp_id = "E1", start_date = "20200101", end_date = "99991231", npwp = "012345678901000", tax_status = "K/1" },
-                // January's first run is replaced by its recalculation in February's run.
-                Result("R8E", "E1", "01", "01", "RG", "9000000.00"), Result("R8E", "E1", "01", "01", "TG", "9000000.00"), Result("R8E", "E1", "01", "01", "MT", "200000.00"),
-                Result("R8E", "E1", "01", "02", "RG", "10000000.00"), Result("R8E", "E1", "01", "02", "TG", "10000000.00"), Result("R8E", "E1", "01", "02", "FR", "500000.00"),
-                Result("R8E", "E1", "01", "02", "PT", "58500000.00"), Result("R8E", "E1", "01", "02", "AT", "61500000.00"), Result("R8E", "E1", "01", "02", "TT", "3075000.00"),
-                Result("R8E", "E1", "01", "02", "MT", "250000.00"),
-                Result("R8E", "E1", "02", "02", "RG", "10000000.00"), Result("R8E", "E1", "02", "02", "IG", "5000000.00"), Result("R8E", "E1", "02", "02", "TG", "15000000.00"),
-                Result("R8E", "E1", "02", "02", "FR", "500000.00"), Result("R8E", "E1", "02", "02", "FI", "250000.00"), Result("R8E", "E1", "02", "02", "PT", "58500000.00"),
-                Result("R8E", "E1", "02", "02", "AT", "126000000.00"), Result("R8E", "E1", "02", "02", "TT", "13900000.00"), Result("R8E", "E1", "02", "02", "MT", "400000.00"),
-                Result("R8E", "E2", "01", "01", "TG", "8000000.00"), Result("R8E", "E2", "01", "01", "MT", "100000.00"));
-            var run = new HR_PY_SVC_RUN("R8E", "tester");
-
-            var annual = run.GetDataESPT2("R8E", "C1", "T1", "2024", "01", "G1", "E1", "E9");
-
-            var row = annual.Rows.Cast<System.Data.DataRow>().Single();
-            Assert.Equal(new object[] { "012345678901000", "Budi", "K", "K/1", "1", "01", "02" },
-                new[] { "NPWP_Pegawai", "Nama_Pegawai", "Status_Kawin", "Status_PTKP", "Jumlah_Tanggungan", "Masa_Perolehan_1", "Masa_Perolehan_2" }.Select(c => row[c]));
-            // Salary 2 x 10,000,000; bonus 5,000,000; gross 10,000,000 + 15,000,000; functional cost
-            // 500,000 + 500,000 + 250,000; net 25,000,000 - 1,250,000; PTKP, taxable income and annual tax
-            // of the last period; withheld 250,000 + 400,000; still due 13,900,000 - 650,000.
-            Assert.Equal(new object[] { "20000000", "5000000", "25000000", "1250000", "23750000", "58500000", "126000000", "13900000", "650000", "13250000" },
-                new[] { "A1", "A8", "A9", "A10", "A13", "A16", "A17", "A18", "A21", "A22" }.Select(c => row[c]));
-
-            var monthly = run.GetDataESPT1721II("R8E", "C1", "T1", "202401", "G1");
-
-            row = monthly.Rows.Cast<System.Data.DataRow>().Single();
-            Assert.Equal(new object[] { "01", "2024", "Budi", "10000000", "250000" },
-                new[] { "Masa_Pajak", "Tahun_Pajak", "Nama_Pegawai", "Penghasilan_Bruto", "PPh_Terutang" }.Select(c => row[c]));
         }
     }
 }

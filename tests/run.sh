@@ -8,7 +8,7 @@ dotnet build tests -c Release -v q -nologo
 packages=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
 set +e
 mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-  tests/bin/Release/net48/SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests.dll -appdomains required "$@" | tee /tmp/xunit.out
+  tests/bin/Release/net48/SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests.dll -appdomains required -parallel none "$@" | tee /tmp/xunit.out
 summary=$(grep -E "Total: [0-9]+" /tmp/xunit.out | tail -1)
 total=$(echo "$summary" | sed -E 's/.*Total: ([0-9]+).*/\1/')
 bad=$(echo "$summary" | sed -E 's/.*Errors: ([0-9]+), Failed: ([0-9]+).*/\1+\2/')

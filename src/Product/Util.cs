@@ -90,24 +90,24 @@ namespace SoldeVex.ZentaRa.Product.HR.WebComponent.Util
         }
     }
 
-    /// <summary> Equality of objects on the values of the named properties. </summary>
+    /// <summary> Equality of objects on the values of the named properties or public fields. </summary>
     public class ObjectDistinct<T> : IEqualityComparer<T>
     {
-        private readonly PropertyInfo[] properties;
+        private readonly Func<T, object>[] properties;
 
         public ObjectDistinct(string[] props)
         {
-            properties = props.Select(p => typeof(T).GetProperty(p)).ToArray();
+            properties = props.Select(p => typeof(T).GetProperty(p) != null ? (Func<T, object>)(o => typeof(T).GetProperty(p).GetValue(o, null)) : o => typeof(T).GetField(p).GetValue(o)).ToArray();
         }
 
         public bool Equals(T x, T y)
         {
-            return properties.All(p => object.Equals(p.GetValue(x, null), p.GetValue(y, null)));
+            return properties.All(p => object.Equals(p(x), p(y)));
         }
 
         public int GetHashCode(T obj)
         {
-            return properties.Aggregate(17, (hash, p) => hash * 31 + (p.GetValue(obj, null) ?? "").GetHashCode());
+            return properties.Aggregate(17, (hash, p) => hash * 31 + (p(obj) ?? "").GetHashCode());
         }
     }
 }
