@@ -137,6 +137,24 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             Assert.Empty(cache.hr_md_emp_md0004);
             Assert.Equal(1, cache.CustomVariable["EMPLOYEES"]);
         }
+
+        [Fact]
+        public void GenerateNumberDynamicTakesTheNumberFromTheWageTypesQuery()
+        {
+            TestDb.Sql("CREATE OR REPLACE FUNCTION dbo.p6_overtime_hours(landscape text, keydate text, emp_id text) RETURNS numeric LANGUAGE sql AS 'SELECT CASE WHEN landscape = ''P6'' AND keydate = ''20240331'' AND emp_id = ''E6'' THEN 3.5 END'");
+            TestDb.Add(new hr_cu0312 { landscape = "P6", wage_type = "OT", start_date = "20240101", end_date = "99991231", number_query_param = "dbo.p6_overtime_hours" });
+            var cache = new PayrollDataCache();
+            cache.GetDataCacheFromDB("P6", "202403", "period_01", "tester");
+            var wageTypes = new List<HR_PY_SVC_RUN.WageType> { new HR_PY_SVC_RUN.WageType { Code = "OT", Number = 1, Rate = 100000 }, new HR_PY_SVC_RUN.WageType { Code = "BASIC", Number = 1, Rate = 5000, Amount = 5000 } };
+            var log = new HR_PY_SVC_RUN.PayrollLog { children = new List<HR_PY_SVC_RUN.PayrollLog>() };
+
+            var dynamic = new HR_PY_SVC_RUN("P6", "tester").GenerateNumberDynamic(ref wageTypes, ref log, "20240331", "E6", cache);
+
+            // OT: 3.5 hours x 100,000; BASIC has no query and stays as it was
+            Assert.Equal(350000m, dynamic.Single().Amount);
+            Assert.Equal(3.5m, wageTypes[0].Number);
+            Assert.Equal(5000m, wageTypes[1].Amount);
+        }
     }
 
     /// <summary> A CUSTOM_VARIABLE_GLOBAL_CACHE plug-in: stores the number of employees loaded. </summary>
