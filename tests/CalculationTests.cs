@@ -224,5 +224,28 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         {
             Assert.Equal(expected, new HR_PY_SVC_RUN().GetBaseProrate(February(), method, "A", st, end));
         }
+
+        [Fact]
+        public void GenerateForeignWT_ConvertsForeignCurrencyAndKeepsTheOriginalUnderItsForeignCode()
+        {
+            var run = new HR_PY_SVC_RUN("100", "tester");
+            run.wageTypesConf.Add(new hr_cu0300 { code = "F1000", description = "Basic (USD)" });
+            var cache = new PayrollDataCache { base_cust_ref_currency_rate = new List<base_cust_ref_currency_rate> { new base_cust_ref_currency_rate { convertion_type = "01", curr1 = "USD", curr2 = "IDR", date_rate = "20240131", amount1 = 1, amount2 = 15000 } } };
+            var wageTypes = new List<WageType>
+            {
+                new WageType { Code = "1000", Number = 2, Rate = 100, Amount = 200, Curr = "USD", Configuration = new hr_cu0300 { code = "1000", wt_foreign = "F1000" } },
+                new WageType { Code = "2000", Number = 1, Rate = 500, Amount = 500, Curr = "IDR", Configuration = new hr_cu0300 { code = "2000", wt_foreign = "F1000" } },
+            };
+
+            run.GenerateForeignWT(ref wageTypes, true, "01", "20240131", "IDR", "IDR", cache);
+
+            // 1000 is converted at 15,000 IDR per USD; its USD original stays as F1000; 2000 is already in IDR
+            Assert.Equal(new[] { "1000", "2000", "F1000" }, wageTypes.Select(x => x.Code));
+            Assert.Equal(3000000m, wageTypes[0].Amount);
+            Assert.Equal(500m, wageTypes[1].Amount);
+            Assert.Equal(200m, wageTypes[2].Amount);
+            Assert.Equal("USD", wageTypes[2].Curr);
+            Assert.Equal("Basic (USD)", wageTypes[2].Description);
+        }
     }
 }
