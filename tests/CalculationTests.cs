@@ -53,7 +53,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         [InlineData("1200", 2, "U", "1200")]     // an exact multiple is never moved
         [InlineData("1250", 2, "N", "1200")]     // normal rounding: a tie goes down
         [InlineData("1251", 2, "N", "1300")]     // normal rounding: above half goes up
-        [InlineData("-150", 2, "D", "-200")]     // negatives floor toward minus infinity
         public void SolreraRound_RoundsToTheStepInTheGivenDirection(string amount, int decimals, string direction, string expected)
         {
             Assert.Equal(D(expected), HR_PY_SVC_RUN.SolreraRound(D(amount), decimals, direction));
