@@ -20,20 +20,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             PayrollLandscape.Seed("R10A", "202401");
             PayrollLandscape.Employee("R10A", "R10E1", "20200101", "TK0", "10000000", "1000000", "202401");
             PayrollLandscape.Employee("R10A", "R10E2", "20240117", "K0", "31000000", null, "202401");
-            Assert.True(ClosingAndResultTests.Run("R10A", "202401").success);
+            Assert.True(PayrollLandscape.Run("R10A", "202401").success);
         }
     }
 
     /// <summary> Results, tax e-filing and closing a period on stored results of real runs. Landscapes R10A, R10C, R10D. </summary>
     public class ClosingAndResultTests : IClassFixture<JanuaryRun>
     {
-        internal static SolreraResult Run(string landscape, string period)
-        {
-            var result = new SolreraResult { success = true };
-            new HR_PY_SVC_RUN(landscape, "tester").PayrollExecution(period, "G1", "", "", "", "", "", "", false, "", "", false, "", new PayrollDataCache(), ref result);
-            return result;
-        }
-
         [Fact]
         public void ResultListGivesTheRunPeriodOnceNumberedFromOneAndTheLatestRunMonth()
         {
@@ -83,10 +76,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             PayrollLandscape.Seed("R10D", "202401");
             PayrollLandscape.Employee("R10D", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
             PayrollLandscape.Employee("R10D", "E2", "20200101", "K0", "12000000", null, "202401");
-            Run("R10D", "202401");
+            PayrollLandscape.Run("R10D", "202401");
             var start = new SolreraResult { success = true };
             new HR_PY_SVC_RUN("R10D", "tester").UpdatePayrollControl("G1", "S", "202402", ref start);
-            Run("R10D", "202402");
+            PayrollLandscape.Run("R10D", "202402");
             var result = new SolreraResult();
 
             new HR_PY_SVC_RUN("R10D", "tester").DelPYResultPersonal("E1", "01", "2024", "01", "2024", ref result);
@@ -108,7 +101,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             PayrollLandscape.Seed("R10C", "202401");
             PayrollLandscape.Employee("R10C", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
             PayrollLandscape.Employee("R10C", "E2", "20200101", "TK0", "ten million", null, "202401");
-            Run("R10C", "202401");
+            PayrollLandscape.Run("R10C", "202401");
             var refused = new SolreraResult { success = true };
 
             // "F" with 202402 closes January

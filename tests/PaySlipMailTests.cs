@@ -18,8 +18,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         {
             PayrollLandscape.Seed("R9", "202401");
             PayrollLandscape.Employee("R9", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
-            var run = new SolreraResult { success = true };
-            new HR_PY_SVC_RUN("R9", "tester").PayrollExecution("202401", "G1", "", "", "", "", "", "", false, "", "", false, "", new PayrollDataCache(), ref run);
+            PayrollLandscape.Run("R9", "202401");
             // the landscape keeps the monthly tax MRT in group "S"; from January it is listed as a deduction
             TestDb.Add(new hr_cu0300 { landscape = "R9", code = "MRT", description = "PPh 21", start_date = "20240101", end_date = "99991231", wage_group = "D" },
                 new base_cust_ref_emp_area { landscape = "R9", emp_area = "JKT", description = "Jakarta" });

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent;
 using SoldeVex.ZentaRa.Product.Core.DataComponent;
+using SoldeVex.ZentaRa.Product.Core.DataContract;
 
 namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
 {
@@ -90,6 +92,14 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         private static hr_cu0300 Wt(string l, string code, string description, string type, string group, string @base = null)
         {
             return new hr_cu0300 { landscape = l, code = code, description = description, start_date = "19000101", end_date = "99991231", type = type, regular = "Y", wage_group = group, taxable = "Y", valuation = "D", persen = 100, @base = @base, seq = int.TryParse(code, out int seq) ? seq : 9000 };
+        }
+
+        /// <summary> PayrollExecution of the group for the period, as the start calls it. </summary>
+        public static SolreraResult Run(string landscape, string period, bool simulate = false, string payGroup = "G1")
+        {
+            var result = new SolreraResult { success = true };
+            new HR_PY_SVC_RUN(landscape, "tester").PayrollExecution(period, payGroup, "", "", "", "", "", "", false, "", "", simulate, "", new PayrollDataCache(), ref result);
+            return result;
         }
     }
 }

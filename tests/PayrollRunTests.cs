@@ -17,7 +17,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             PayrollLandscape.Employee("R6A", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
             PayrollLandscape.Employee("R6A", "E2", "20240117", "K0", "31000000", null, "202401");
 
-            SolreraResult result = Run("R6A", "202401", false);
+            SolreraResult result = PayrollLandscape.Run("R6A", "202401", false);
 
             Assert.Equal("Success Data ( 2 / 2 )", Node(result, 0));
             // E1: BPJS = 4% x (10,000,000 + 1,000,000) = 440,000; gross RG = 11,000,000 + 440,000 = 11,440,000;
@@ -42,7 +42,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             PayrollLandscape.Seed("R6B", "202401");
             PayrollLandscape.Employee("R6B", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
 
-            SolreraResult result = Run("R6B", "202401", true);
+            SolreraResult result = PayrollLandscape.Run("R6B", "202401", true);
 
             Assert.Equal("Success Data ( 1 / 1 )", Node(result, 0));
             using (var db = new ZentaRaEntities())
@@ -61,7 +61,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             PayrollLandscape.Employee("R6C", "E1", "20200101", "TK0", "10000000", "1000000", "202401");
             PayrollLandscape.Employee("R6C", "E2", "20200101", "TK0", "ten million", null, "202401");
 
-            SolreraResult result = Run("R6C", "202401", false);
+            SolreraResult result = PayrollLandscape.Run("R6C", "202401", false);
 
             Assert.Equal("Success Data ( 1 / 2 )", Node(result, 0));
             Assert.Equal("Error Data ( 1 / 2 )", Node(result, 1));
@@ -83,18 +83,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             TestDb.Add(new hr_tr_payroll_group_maintenance { landscape = "R6D", payroll_group = "G1", status = "F", periode = "202401", retro_limitation = "202401" },
                 new hr_tr_payroll_group_maintenance { landscape = "R6D", payroll_group = "G2", status = "S", periode = "202401", retro_limitation = "202401" });
 
-            Assert.Contains("should be exist", Run("R6D", "202401", false, "G9").message.text);
-            Assert.Contains("not in Start Mode", Run("R6D", "202401", false, "G1").message.text);
-            SolreraResult otherPeriod = Run("R6D", "202402", false, "G2");
+            Assert.Contains("should be exist", PayrollLandscape.Run("R6D", "202401", false, "G9").message.text);
+            Assert.Contains("not in Start Mode", PayrollLandscape.Run("R6D", "202401", false, "G1").message.text);
+            SolreraResult otherPeriod = PayrollLandscape.Run("R6D", "202402", false, "G2");
             Assert.False(otherPeriod.success);
             Assert.Contains("should be same as the period", otherPeriod.message.text);
-        }
-
-        private static SolreraResult Run(string landscape, string period, bool simulate, string payGroup = "G1")
-        {
-            var result = new SolreraResult { success = true };
-            new HR_PY_SVC_RUN(landscape, "tester").PayrollExecution(period, payGroup, "", "", "", "", "", "", false, "", "", simulate, "", new PayrollDataCache(), ref result);
-            return result;
         }
 
         private static string Node(SolreraResult result, int index)
