@@ -31,10 +31,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             string periodRun = user.PeriodRun;
             cv cv = new cv { apt = this, payrollUser = user, PYCACHE = PYCACHE };
 
-            // The group run hands over a cache that may not hold this employee yet.
-            if (string.IsNullOrEmpty(PYCACHE.Landscape))
+            // The group run (its users carry the period type) hands over the shared cache, which may hold
+            // another landscape, period or older records: its first employee loads the landscape's
+            // configuration, and each employee its own records. PayrollExecutionSVC runs the employee
+            // its caller loaded into the cache.
+            if (!string.IsNullOrEmpty(user.PeriodType) && PayrollDataCache.CounterRunning == 1)
                 PYCACHE.GetDataCacheFromDB(_landscape, periodRun, user.PeriodType, _userId);
-            if (PYCACHE.hr_md_emp_md0001 == null || !PYCACHE.hr_md_emp_md0001.Any(x => x.emp_id == user.EmpID))
+            if (!string.IsNullOrEmpty(user.PeriodType))
                 PYCACHE.GetPersonalDataCacheFromDB(_landscape, periodRun, new List<string> { user.EmpID }, user.PayGroup, _userId);
 
             //retro start: forced month or the employee's retro date, not before the group's retro limitation

@@ -29,8 +29,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         [Fact]
         public void GeneratePayrollDateBuildsCalendarAndCutOffPeriods()
         {
-            TestDb.Add(new base_cust_ref_payroll_group_period { payroll_period = "period_01" },
-                new base_cust_ref_payroll_group_period { payroll_period = "cutoff_26", date_from = "26", date_to = "25" });
+            // period_01 ships with the database (db/data.sql)
+            TestDb.Add(new base_cust_ref_payroll_group_period { payroll_period = "cutoff_26", date_from = "26", date_to = "25" });
             var param = new HR_PY_SVC_PARAM("P1", "tester");
 
             Assert.True(param.GeneratePayrollDate("period_01", "2024", "").success);

@@ -90,6 +90,39 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             Assert.Contains("should be same as the period", otherPeriod.message.text);
         }
 
+        [Fact]
+        public void PayrollExecutionThroughTheStartComputesFromItsOwnLandscapeWhateverTheCacheHeld()
+        {
+            PayrollLandscape.Seed("R12A", "202401");
+            PayrollLandscape.Seed("R12B", "202401");
+            PayrollLandscape.Employee("R12A", "K01", "20200101", "TK0", "10000000", "1000000", "202401");
+            PayrollLandscape.Employee("R12B", "K01", "20200101", "TK0", "20000000", null, "202401");
+            RetroRunThroughTheStart.Job("job=GetDataCacheFromDB&landscape=R12B&period=202401&period_type=period_01&_userId=tester");
+            RetroRunThroughTheStart.Job("job=GetPersonalDataCacheFromDB&landscape=R12B&period=202401&empIDList=[\"K01\"]&period_type=G1&_userId=tester");
+
+            Assert.Equal("Success Data ( 1 / 1 )", StartRun("R12A"));
+            // R12A's own figures, as E1 in the first test
+            Assert.Equal(new[] { 10000000m, 1000000m, 10974000m }, Amounts("R12A", "K01", "1000", "2000", "THP"));
+        }
+
+        [Fact]
+        public void ASecondRunThroughTheStartPaysWhatWasEnteredAfterTheFirst()
+        {
+            PayrollLandscape.Seed("R12C", "202401");
+            PayrollLandscape.Employee("R12C", "K01", "20200101", "TK0", "10000000", null, "202401");
+            StartRun("R12C");
+            TestDb.Add(new hr_md_emp_md0005 { landscape = "R12C", emp_id = "K01", wage_type = "2000", start_date = "20240101", end_date = "20240131", amount = "800000", number = 1, currency = "IDR" });
+
+            Assert.Equal("Success Data ( 1 / 1 )", StartRun("R12C"));
+            Assert.Equal(new[] { 10000000m, 800000m }, Amounts("R12C", "K01", "1000", "2000"));
+        }
+
+        private static string StartRun(string landscape)
+        {
+            var run = RetroRunThroughTheStart.D(RetroRunThroughTheStart.Job("job=PayrollExecution&landscape=" + landscape + "&userId=tester&period=202401&payGroup=G1&empArea=&empType=&empSubType=&empIDStart=&empIDEnd=&payrollStatus=&viewLog=&simulate=false"));
+            return (string)RetroRunThroughTheStart.D(((object[])run["data"])[0])["text"];
+        }
+
         private static string Node(SolreraResult result, int index)
         {
             return ((HR_PY_SVC_RUN.PayrollLog)((ArrayList)result.data)[index]).text;

@@ -41,7 +41,7 @@ public class PayrollService : IHttpHandler
         var r = new SolreraResult { success = true };
         var m = new MessageResult();
         var w = new List<WT>();
-        var log = J<PayrollLog>("log") ?? new PayrollLog();
+        var log = J<PayrollLog>("log") ?? new PayrollLog { children = new List<PayrollLog>() };
         var user = J<PayrollDataUser>("item");
         object o = r;
         switch (P("job"))
