@@ -119,8 +119,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
 
         private static string StartRun(string landscape)
         {
-            var run = RetroRunThroughTheStart.D(RetroRunThroughTheStart.Job("job=PayrollExecution&landscape=" + landscape + "&userId=tester&period=202401&payGroup=G1&empArea=&empType=&empSubType=&empIDStart=&empIDEnd=&payrollStatus=&viewLog=&simulate=false"));
-            return (string)RetroRunThroughTheStart.D(((object[])run["data"])[0])["text"];
+            return (string)RetroRunThroughTheStart.D(((object[])RetroRunThroughTheStart.RunThroughTheStart(landscape, "202401", "")["data"])[0])["text"];
         }
 
         private static string Node(SolreraResult result, int index)

@@ -23,21 +23,20 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         {
             PayrollLandscape.Seed("R7C", "202401");
             PayrollLandscape.Employee("R7C", "R7CE1", "20200101", "TK0", "10000000", "1000000", "202401");
-            Run("202401", "");
+            Assert.True((bool)RunThroughTheStart("R7C", "202401", "")["success"]);
             using (var db = new ZentaRaEntities())
             {
                 db.hr_md_emp_md0004.Single(x => x.landscape == "R7C").amount = "12000000";
                 db.hr_tr_payroll_group_maintenance.Single(x => x.landscape == "R7C").periode = "202402";
                 db.SaveChanges();
             }
-            Run("202402", "&forceRetro=true&forceRetroMonth=01&forceRetroYear=2024");
+            Assert.True((bool)RunThroughTheStart("R7C", "202402", "&forceRetro=true&forceRetroMonth=01&forceRetroYear=2024")["success"]);
         }
 
-        static void Run(string period, string retro)
+        /// <summary> PayrollExecution of group "G1" through the start, with the shared cache as it stands. </summary>
+        public static Dictionary<string, object> RunThroughTheStart(string landscape, string period, string retro)
         {
-            Job("job=GetDataCacheFromDB&landscape=R7C&period=" + period + "&period_type=period_01&_userId=tester");
-            var run = (Dictionary<string, object>)Job("job=PayrollExecution&landscape=R7C&userId=tester&period=" + period + "&payGroup=G1&empArea=&empType=&empSubType=&empIDStart=&empIDEnd=&payrollStatus=&viewLog=&simulate=false" + retro);
-            Assert.True((bool)run["success"]);
+            return D(Job("job=PayrollExecution&landscape=" + landscape + "&userId=tester&period=" + period + "&payGroup=G1&empArea=&empType=&empSubType=&empIDStart=&empIDEnd=&payrollStatus=&viewLog=&simulate=false" + retro));
         }
 
         public static object Job(string query)
