@@ -75,8 +75,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             }
 
             // Walks back from the newest assignment and extends the tax-office start while the
-            // office stays the same, stopping at the first change. A null office here throws on
-            // CompareTo.
+            // office stays the same, stopping at the first change. A missing office equals only
+            // another missing office.
             for (int i = 1; i < dataAssignmentReverseAwalToPeriod.Count; i++)
             {
                 currentTaxOffice = officeRefs.AsParallel().Where(x => x.xid == dataAssignmentReverseAwalToPeriod.ElementAt(i).level_id).Select(x => x.tax_office).FirstOrDefault();
@@ -86,7 +86,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     currentTaxOffice = dataAssignmentReverseAwalToPeriod.ElementAt(i).tax_office;
                 }
 
-                if (currentTaxOffice.CompareTo(lastTaxOffice) == 0)
+                if (string.Compare(currentTaxOffice, lastTaxOffice) == 0)
                 {
                     dataAssignmentLastStartTaxOffice = dataAssignmentReverseAwalToPeriod.ElementAt(i);
                 }
@@ -122,9 +122,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 }
             }
 
-            // This reads currentAssignment even when it is null, so a null currentAssignment with
-            // a non-null masaKerja throws here.
-            if (masaKerja != null && movementReason.Where(x => x.type == "OUT" && x.final == "Y" && x.reason == currentAssignment.assignment_type && x.status == "T").FirstOrDefault() != null)
+            // Without a current assignment there is no final move-out to match.
+            if (masaKerja != null && currentAssignment != null && movementReason.Where(x => x.type == "OUT" && x.final == "Y" && x.reason == currentAssignment.assignment_type && x.status == "T").FirstOrDefault() != null)
             {
                 moveOutFinal = true;
             }

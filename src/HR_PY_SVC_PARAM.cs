@@ -50,7 +50,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                // Delete Payroll Period
                base_cust_ref_payroll_group_period group_period = Db.base_cust_ref_payroll_group_period.Where(x => x.payroll_period ==_payroll_period ).FirstOrDefault();
 
-               List<hr_tr_payroll_period> dataX = Db.hr_tr_payroll_period.Where(x => x.year.CompareTo(_year_from) >= 0 && x.year.CompareTo(_year_to) <= 0 && x.payroll_period == _payroll_period).ToList();
+               List<hr_tr_payroll_period> dataX = Db.hr_tr_payroll_period.Where(x => x.year.CompareTo(_year_from) >= 0 && x.year.CompareTo(_year_to) <= 0 && x.payroll_period == _payroll_period && x.landscape == _landscape).ToList();
                if (dataX.Count > 0)
                {
                    foreach (hr_tr_payroll_period data in dataX)
@@ -142,9 +142,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                        Db.hr_tr_payroll_period.AddObject(item);
                        Db.SaveChanges();
 
-                       // The next end date is one month on from this one. If date_to is past the
-                       // end of a short month, AddMonths gives that month's last day.
-                       start_date = Converter.DatetimeToDateStrDB8(start_datetime.AddMonths(1));
+                       // The next end date is day date_to of the next month, or that month's last
+                       // day when date_to is past the end of a short month.
+                       DateTime next_month = start_datetime.AddMonths(1);
+                       start_date = Converter.DatetimeToDateStrDB8(next_month.AddDays(Math.Min(int.Parse(group_period.date_to), DateTime.DaysInMonth(next_month.Year, next_month.Month)) - next_month.Day));
                        year_now = start_date.Substring(0, 4);
                        list.Add(item);
 

@@ -39,13 +39,12 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
         public List<WageType> GetRegularPayMD(string emp_id, string landscape, string startPeriod, string endPeriod, string period_type,string userId,PayrollDataCache PYCACHE)
         {
             List<WageType> wtListEmp = new List<WageType>();
-            // The cache is reloaded when it has never been filled, or when both the landscape and
-            // the four-character year prefix of startPeriod differ from what it holds; a change in
-            // only one of them keeps the cached data. startPeriod must be at least four characters
-            // or Substring throws.
-            if ((string.IsNullOrEmpty(PYCACHE.Landscape) && string.IsNullOrEmpty(PYCACHE.PeriodYear)) || (landscape.CompareTo(PYCACHE.Landscape) !=0) && startPeriod.Substring(0,4).CompareTo(PYCACHE.PeriodYear) != 0)
+            // The cache is reloaded when it has never been filled, or when the landscape or the
+            // four-character year prefix of startPeriod differs from what it holds; the reload
+            // takes the yyyyMM month of startPeriod, which must be at least six characters.
+            if ((string.IsNullOrEmpty(PYCACHE.Landscape) && string.IsNullOrEmpty(PYCACHE.PeriodYear)) || (landscape.CompareTo(PYCACHE.Landscape) !=0) || startPeriod.Substring(0,4).CompareTo(PYCACHE.PeriodYear) != 0)
             {
-                PYCACHE.GetDataCacheFromDB(landscape, startPeriod.Substring(0, 4), period_type, userId);
+                PYCACHE.GetDataCacheFromDB(landscape, startPeriod.Substring(0, 6), period_type, userId);
             }
             //FIND WAGE TYPES AND APPLY CONFIGURATION
             List<WageTypeDecrypt> wtList = 

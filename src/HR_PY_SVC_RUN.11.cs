@@ -136,7 +136,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
         private decimal GetCurrRate(string convRateType, string currFrom, string currTo, string date_rate, PayrollDataCache PYCACHE)
         {
-            decimal result = decimal.Parse("1.0000000");
+            decimal result = decimal.Parse("1.0000000", System.Globalization.CultureInfo.InvariantCulture);
 
             #region update 2015-08-06, speed boost
 
@@ -173,7 +173,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 }
                 else
                 {
-                    result = decimal.Parse("1.0000000");
+                    result = decimal.Parse("1.0000000", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
             }
@@ -278,7 +278,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 // objects.
                 wt.Number = numberDec;
                 wt.Amount = wt.Number * wt.Rate;
-                SolreraRound(wt.Amount, 0, "D");
+                wt.Amount = SolreraRound(wt.Amount, 0, "D");
                 dynamicWT.Add(wt);
 
                 string settingDetail = LogFromWageType(wt);

@@ -91,6 +91,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
 
             // The scope opens the connection if needed and closes it when the block ends.
+            using (ent)
+            using (cmd)
             using (cmd.Connection.CreateConnectionScope())
             {
                 DbDataReader rdr = cmd.ExecuteReader();
@@ -155,6 +157,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
 
 
+            using (ent)
+            using (cmd)
             using (cmd.Connection.CreateConnectionScope())
             {
                 DbDataReader rdr = cmd.ExecuteReader();

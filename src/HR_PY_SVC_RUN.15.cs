@@ -63,8 +63,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                             string run_period_month = periodBefore.Substring(4, 2);
                             string run_period_year = periodBefore.Substring(0, 4);
 
-                            // These corrections and the run results below are filtered by
-                            // landscape and month only, not by pay group.
+                            // These corrections and the run results below are read for the
+                            // landscape and month, and counted only for the group's employees.
                             var employeeCorrections = ent.hr_md_emp_md0015.Where(x => x.landscape == _landscape).Select(x => new { x.emp_id, x.correction_status }).ToList();
                             // An employee is expected in the run when the group matches, the
                             // status is payroll-eligible, and an assignment spans either the first
@@ -83,9 +83,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
 
 
-                            int countRunningEmployeeCorrection = (from x in employeeCorrections.AsParallel() where x.correction_status == "F" select x.emp_id).Count();
-                            int countRunningEmpPayrollResultSuccess = (from x in payrollResults.AsParallel() where x.run_status == "S" select x.employee_id).Count();
-                            int countRunningEmpPayrollResultFailed = (from x in payrollResults.AsParallel() where x.run_status == "F" select x.employee_id).Count();
+                            int countRunningEmployeeCorrection = (from x in employeeCorrections.AsParallel() where x.correction_status == "F" && employeeRunningPayroll.Contains(x.emp_id) select x.emp_id).Count();
+                            int countRunningEmpPayrollResultSuccess = (from x in payrollResults.AsParallel() where x.run_status == "S" && employeeRunningPayroll.Contains(x.employee_id) select x.employee_id).Count();
+                            int countRunningEmpPayrollResultFailed = (from x in payrollResults.AsParallel() where x.run_status == "F" && employeeRunningPayroll.Contains(x.employee_id) select x.employee_id).Count();
 
                             // Closing is refused if any correction is marked "F", if any run
                             // failed, or if the number of successful run rows differs from the

@@ -19,6 +19,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             ent.Connection.Open();
             // Deletes and inserts share one ReadCommitted transaction, so any failure restores the
             // previous wage scale table.
+            using (ent)
             using (var transaction = ent.Connection.BeginTransaction(IsolationLevel.ReadCommitted))
             {
                 try
@@ -50,12 +51,12 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                          .Where(x => x.landscape == _landscape)
                         .ToList();
 
-                    int minpg = pgs.Count != 0 ? int.Parse(pgs[0]) : 0;
-                    int maxpg = pgs.Count != 0 ? int.Parse(pgs[pgs.Count - 1]) : 0;
+                    int minpg = pgs.Count != 0 ? pgs.Min(x => int.Parse(x)) : 0;
+                    int maxpg = pgs.Count != 0 ? pgs.Max(x => int.Parse(x)) : 0;
 
                     foreach (hr_cu0304_summary s in summaries)
                     {
-                        // A "*" bound resolves to the first or last grade of the sorted list;
+                        // A "*" bound resolves to the lowest or highest grade by number;
                         // other bounds must parse as integers, or the whole rebuild rolls back.
                         int pgf = s.pay_grade_from == "*" ? minpg : int.Parse(s.pay_grade_from);
                         int pgt = s.pay_grade_to == "*" ? maxpg : int.Parse(s.pay_grade_to);

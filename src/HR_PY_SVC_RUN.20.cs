@@ -13,7 +13,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
         /// <summary>
         /// Send Payslip
         /// </summary>
-        public void SendPaySlipMail(string empid,string emailAddress, string monthParam, string yearParam, string emailFrom, string password,string branchCode,string positionCode,string gradeCode,string orgCode)
+        public SolreraResult SendPaySlipMail(string empid,string emailAddress, string monthParam, string yearParam, string emailFrom, string password,string branchCode,string positionCode,string gradeCode,string orgCode)
         {
             ZentaRaEntities ent = new ZentaRaEntities();
             System.Net.Mail.SmtpClient SmtpServer = new System.Net.Mail.SmtpClient();
@@ -41,8 +41,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             // Dates are fixed-width yyyymmdd strings, so CompareTo orders them like dates. The
             // name comes from the record whose validity range covers the first of the payslip
             // month.
-            string empName_ = System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.hr_md_emp_md0001, x => x.landscape == _landscape && x.emp_id == empid && x.start_date.CompareTo(datePSlip) <= 0 && x.end_date.CompareTo(datePSlip) >= 0), x => x.full_name)).ToString();
-            string branch = System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.base_cust_ref_emp_area, x => x.landscape == _landscape && x.emp_area == branchCode), x => x.description)).ToString();
+            string empName_ = System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.hr_md_emp_md0001, x => x.landscape == _landscape && x.emp_id == empid && x.start_date.CompareTo(datePSlip) <= 0 && x.end_date.CompareTo(datePSlip) >= 0), x => x.full_name)) ?? "";
+            string branch = System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.base_cust_ref_emp_area, x => x.landscape == _landscape && x.emp_area == branchCode), x => x.description)) ?? "";
             // Organisation unit and position are matched against today's date, not the payslip
             // date, so a slip for an earlier month shows the descriptions valid today.
             string orgUnit_ =  System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.hr_md_orm_object, x => x.landscape == _landscape && x.@class == "O" && x.start_date.CompareTo(now8) <= 0 && x.end_date.CompareTo(now8) >= 0 && x.@object == orgCode), x => x.description));
@@ -284,6 +284,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
         // the caller.
         try {
             SmtpServer.Send(email);
+            _result.success = true;
         }
         catch(Exception e) {
             _result.message.type = "E";
@@ -292,7 +293,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             _result.message.text = e.InnerException == null ? e.Message : e.InnerException.InnerException == null? e.InnerException.Message : e.InnerException.InnerException.Message;
             _result.success = false;
         }
-
+        return _result;
     }
     }
 

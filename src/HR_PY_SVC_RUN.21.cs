@@ -135,13 +135,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     var data_md01 = PYCACHE.hr_md_emp_md0001.Where(x => x.landscape == _landscape).Select(x => { return new { x.landscape, x.emp_id, x.full_name }; }).FirstOrDefault();
                     Log.Info("data md01");
                     var data_md02 = PYCACHE.hr_md_emp_md0002.Where(x => x.landscape == _landscape).Select(x => { return new { x.landscape, x.emp_id, x.start_date, x.payroll_group, x.employee_type, x.employee_subtype, x.employee_status }; }).FirstOrDefault();
-                    Log.Info(data_md02.emp_id.ToString());
+                    Log.Info(data_md02 == null ? "" : data_md02.emp_id);
                     var status_data = con.base_cust_ref_emp_status.Where(x => x.landscape == _landscape && x.payroll == 1).Select(x => x.emp_status).ToList();
                     Log.Info(status_data.Count().ToString());
                     // An employee is queued only if the cached records exist and the employee
                     // status is in the list of statuses flagged for payroll. Otherwise the queue
-                    // stays empty and the run finishes with totals 0 / 0. Any exception in this
-                    // block is swallowed, which has the same result.
+                    // stays empty and the run finishes with totals 0 / 0. An exception in this
+                    // block ends the run with result.success false.
                     if (PYCACHE.hr_md_emp_md0015 != null && data_md01 != null && data_md02 != null && status_data.Contains(data_md02.employee_status))
                     {
                         Log.Info("PayrollDataUser");
@@ -166,8 +166,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         Log.Info( payDataUserList.Count().ToString());
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Log.Error(e.Message, e);
+                    result.success = false;
+                    result.message.type = "E";
+                    result.message.text = e.Message;
+                    return;
                 }
 
                 pyDate = con.base_cust_ref_payroll_group.Where(x => x.payroll_group == payGroup && x.landscape == _landscape).Select(x => x.payroll_date).FirstOrDefault();
@@ -227,13 +232,12 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         // marks the employee as an error, and the error message becomes
                         // run_message.
                         RunningPayroll(con, tr, user, simulate, PYCACHE, ref logtree);
+                    // The sort runs before the commit, so if it throws the employee is rolled back
+                    // and counted as an error only.
+                    user.WTData = user.WTData.OrderBy(x => x.Configuration.seq).ToList();
                         tr.Commit();
                         isSuccess = true;
                         countSuccess++;
-                    // The sort runs only after a successful commit. If it throws, the exception
-                    // goes to the catch block below, which then counts the same employee in both
-                    // the success and error totals.
-                    user.WTData = user.WTData.OrderBy(x => x.Configuration.seq).ToList();
 
                     }
                     catch (Exception e)
@@ -325,9 +329,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         if ((con.Connection.State == ConnectionState.Closed) || (con.Connection.State == ConnectionState.Broken))
                             con.Connection.Open();
                         DbTransaction trlog = con.Connection.BeginTransaction(IsolationLevel.ReadCommitted);
+                        EntityCommand CommandText = null;
                         try
                         {
-                            EntityCommand CommandText = (EntityCommand)con.Connection.CreateCommand();
+                            CommandText = (EntityCommand)con.Connection.CreateCommand();
                             CommandText.CommandType = System.Data.CommandType.StoredProcedure;
                             CommandText.CommandText = "ZentaRaEntities.ExecuteSQL";
                             EntityParameter ep = new EntityParameter();
@@ -382,6 +387,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         }
                         finally
                         {
+                            if (CommandText != null) CommandText.Dispose();
                             trlog.Dispose();
                             con.ExecuteSQL("DBCC FREEPROCCACHE;");
                             con.ExecuteSQL("DBCC DROPCLEANBUFFERS;");

@@ -414,11 +414,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
         private static bool IsGrossIncomeThpV2(HR_PY_SVC_RUN.WageType x)
         {
-            // Operator precedence matters here: the parentheses make this (gross and irregular) OR
-            // (any type with regular "Y"), so regular net wage types also pass when wage_group is
-            // "I" and not severance. Only the wage_group and is_pesangon checks apply to both
-            // branches.
-            return ((x.Configuration.type == "G" && x.Configuration.regular == "N") || x.Configuration.regular == "Y") && x.Configuration.wage_group == "I" && x.Configuration.is_pesangon != "Y";
+            // Gross income, irregular or regular, that is not severance; net wage types never pass.
+            return x.Configuration.type == "G" && (x.Configuration.regular == "N" || x.Configuration.regular == "Y") && x.Configuration.wage_group == "I" && x.Configuration.is_pesangon != "Y";
         }
 
         private static bool IsIrregularGrossIncome(HR_PY_SVC_RUN.WageType x)

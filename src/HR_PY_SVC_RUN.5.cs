@@ -352,13 +352,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     {
                         RunningPayroll(db, trans, user, simulate, PYCACHE, ref myData);
 
+                        //UPDATE WAGE TYPE
+                        user.WTData = user.WTData.OrderBy(x => x.Configuration.seq).ToList();
+
                         trans.Commit();
 
                         hasil = true;
                         QueueCounterSuccess++;
-
-                        //UPDATE WAGE TYPE
-                        user.WTData = user.WTData.OrderBy(x => x.Configuration.seq).ToList();
                     }
                     catch (Exception exec2)
                     {
@@ -395,13 +395,17 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     DateTime inner_start = DateTime.Now;
                     byte[] myXmlData = null;
                     user.LogList = myData.children;
-                    // Only successful employees are added to the success node. A failed employee's
-                    // log is saved to history but never added to the error node, so that node
-                    // stays empty while its count still rises.
+                    // Successful employees are added to the success node, failed ones to the
+                    // error node.
                     if (hasil)
                     {
                         myData.err = false;
                         myLogDataSuccess.children.Add(myData);
+                    }
+                    else
+                    {
+                        myData.err = true;
+                        myLogDataError.children.Add(myData);
                     }
 
                     // The serializer is built once and cached. WageType is passed as an extra
@@ -452,9 +456,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         // run is repeated. Clearing correction_status in the same transaction
                         // removes the employee from later runs filtered by status.
                         System.Data.Common.DbTransaction trans1 = db.Connection.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);
+                        EntityCommand myCmd = null;
                         try
                         {
-                            EntityCommand myCmd = (EntityCommand)db.Connection.CreateCommand();
+                            myCmd = (EntityCommand)db.Connection.CreateCommand();
                             myCmd.CommandType = CommandType.StoredProcedure;
                             myCmd.CommandText = "ZentaRaEntities.ExecuteSQL";
                             EntityParameter myParam = new EntityParameter();
@@ -498,7 +503,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                             try
                             {
                                 // A failure while saving history is logged only. The employee
-                                // keeps its success or error count from the calculation step.
+                                // keeps its success or error count from the calculation step, and
+                                // its unsaved row leaves the context so later employees still save.
+                                System.Data.Entity.Core.Objects.ObjectStateEntry unsaved;
+                                if (db.ObjectStateManager.TryGetObjectStateEntry(payHistory, out unsaved)) db.Detach(payHistory);
                                 trans1.Rollback();
                             }
                             catch (Exception exec3)
@@ -508,6 +516,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         }
                         finally
                         {
+                            if (myCmd != null) myCmd.Dispose();
                             trans1.Dispose();
                             db.ExecuteSQL("DBCC FREEPROCCACHE;");
                             db.ExecuteSQL("DBCC DROPCLEANBUFFERS;");

@@ -71,10 +71,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                             {
                                 desc = (item.Configuration.type == "N" ? "Net Income;" : "Gross Income;");
                                 desc = (item.Configuration.regular == "Y" ? "Regular " : "Irregular ") + desc;
-                                // No space separates "Gross Income;" from "NonTaxable Income;",
-                                // while the taxable branch adds one, so the two outputs differ in
-                                // spacing.
-                                desc += (item.Configuration.taxable == "Y" ? " Taxable Income;" : "NonTaxable Income;");
+                                desc += (item.Configuration.taxable == "Y" ? " Taxable Income;" : " NonTaxable Income;");
                             }
                             else if (item.Configuration.wage_group == "D")
                             {

@@ -107,10 +107,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     item.Amount = item.Number * item.Rate;
                     // Rounded to 0 decimals after multiplying, so the rate itself stays unrounded.
                     item.Amount = SolreraRound(item.Amount, 0, "D");
-                    // Removes only the same-code I3 originals whose base is not thpWTCode. I3
-                    // entries based on thpWTCode, and unmatched I3 entries, remain next to the
-                    // computed ones.
-                    wtDataNew.RemoveAll(x => x.Configuration.valuation == "I3" && x.Configuration.@base != thpWTCode && x.Code == item.Code);
+                    // Removes only the same-code I3 originals whose base is not thpWTCode, never
+                    // an entry computed here. I3 entries based on thpWTCode, and unmatched I3
+                    // entries, remain next to the computed ones.
+                    wtDataNew.RemoveAll(x => x.Configuration.valuation == "I3" && x.Configuration.@base != thpWTCode && x.Code == item.Code && !wtTemp.Contains(x));
                     wtDataNew.Add(item);
                     log.children.Add(CreateLog(LogFromWageType(item), "icon-report_link"));
                 }

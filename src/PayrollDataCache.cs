@@ -129,6 +129,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             hr_md_emp_md0005 = new List<hr_md_emp_md0005>();
             hr_md_emp_md0015 = new List<hr_md_emp_md0015>();
             hr_md_emp_md0016 = new List<hr_md_emp_md0016>();
+            hr_md_emp_md0017 = new List<hr_md_emp_md0017>();
             hr_md_emp_md0019 = new List<hr_md_emp_md0019>();
             hr_md_emp_md0018 = new List<hr_md_emp_md0018>();
             hr_md_emp_md0025 = new List<hr_md_emp_md0025>();
@@ -159,7 +160,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 string periodAkhirDate;
                 // These are defaults that getpayrolldate can overwrite. Period "202403" gives
                 // "20240101" and "20240331". A period shorter than six characters throws here, and
-                // the catch below logs it with every list still empty.
+                // the catch below logs it and passes it on.
                 periodAwalDate = period.Substring(0, 4) + "0101";
                 periodAkhirDate = period + "31";
 
@@ -201,9 +202,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             }
             catch (Exception ex)
             {
-                // The error is logged and swallowed. The cache keeps whatever lists were filled
-                // before the failure, and the caller gets no signal.
+                // The error is logged and passed on, so the caller does not run on a partly
+                // filled cache.
                 Log.Error("GetDataCacheFromDB : " + ex.Message, ex);
+                throw;
             }
             stopwatch.Stop();
             TimeSpan ts = stopwatch.Elapsed;
@@ -373,7 +375,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 finally
                 {
                     // The local context is disposed even when a query throws, and the outer catch
-                    // then logs the error.
+                    // then logs the error and passes it on.
                     if (db != null) { db.Dispose(); }
                 }
 
@@ -381,6 +383,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             catch (Exception ex)
             {
                 Log.Error(ex.Message, ex);
+                throw;
             }
             stopwatch.Stop();
             TimeSpan ts = stopwatch.Elapsed;
@@ -422,6 +425,8 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             hr_md_emp_md0005 = null;
             hr_md_emp_md0015 = null;
             hr_md_emp_md0016 = null;
+            hr_md_emp_md0017 = null;
+            hr_md_emp_md0019 = null;
             hr_md_emp_md0018 = null;
             hr_md_emp_md0025 = null;
             hr_md_emp_md0033 = null;

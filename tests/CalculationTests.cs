@@ -179,6 +179,19 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             Assert.Equal(300m, fromOwn.Amount);
         }
 
+        [Fact]
+        public void BacaTarifWageTypeI3_KeepsEveryComputedEntryOfACode()
+        {
+            var cumulation = new List<WageType> { new WageType { Code = "CUM1", Amount = 1000m } };
+            var wtData = new List<WageType> { Wt("4000", "I3", 1m, 0m, @base: "CUM1", persen: 10m), Wt("4000", "I3", 2m, 0m, @base: "CUM1", persen: 10m) };
+            var log = new HR_PY_SVC_RUN.PayrollLog { children = new List<HR_PY_SVC_RUN.PayrollLog>() };
+
+            new HR_PY_SVC_RUN().BacaTarifWageTypeI3(cumulation, ref wtData, ref log);
+
+            // two split periods of 4000, each 10% of 1,000 a unit
+            Assert.Equal(new[] { 100m, 200m }, wtData.Select(x => x.Amount).OrderBy(x => x));
+        }
+
         // ---- GetWorkingDay* ----
 
         [Theory]

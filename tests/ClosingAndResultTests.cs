@@ -119,6 +119,24 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             Assert.Equal(new[] { "F 202402", "202401 202401" }, Closing("R10A"));
         }
 
+        [Fact]
+        public void ClosingAGroupCountsOnlyItsOwnEmployees()
+        {
+            PayrollLandscape.Seed("R10E", "202401");
+            PayrollLandscape.Employee("R10E", "E1", "20200101", "TK0", "10000000", null, "202401");
+            PayrollLandscape.Run("R10E", "202401");
+            // an employee of group G2 with a pending correction and a run of its own
+            TestDb.Add(new hr_md_emp_md0002 { landscape = "R10E", emp_id = "E2", start_date = "20200101", end_date = "99991231", assignment_class = "A", effective_status = "A", employee_status = "01", payroll_group = "G2" },
+                new hr_md_emp_md0015 { landscape = "R10E", emp_id = "E2", correction_status = "F" },
+                new hr_tr0302 { landscape = "R10E", employee_id = "E2", run_period_month = "01", run_period_year = "2024", run_status = "S" });
+            var closed = new SolreraResult { success = true };
+
+            new HR_PY_SVC_RUN("R10E", "tester").UpdatePayrollControl("G1", "F", "202402", ref closed);
+
+            Assert.True(closed.success, closed.message.text);
+            Assert.Equal(new[] { "F 202402", "202401 -" }, Closing("R10E"));
+        }
+
         /// <summary> The group's status and period, then the employees' payment_up_to ("-" when none). </summary>
         private static string[] Closing(string landscape)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
@@ -30,12 +31,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         public void GeneratePayrollDateBuildsCalendarAndCutOffPeriods()
         {
             // period_01 ships with the database (db/data.sql)
-            TestDb.Add(new base_cust_ref_payroll_group_period { payroll_period = "cutoff_26", date_from = "26", date_to = "25" });
+            TestDb.Add(new base_cust_ref_payroll_group_period { payroll_period = "cutoff_26", date_from = "26", date_to = "25" },
+                new base_cust_ref_payroll_group_period { payroll_period = "cutoff_30", date_from = "30", date_to = "29" });
             var param = new HR_PY_SVC_PARAM("P1", "tester");
+            Assert.True(new HR_PY_SVC_PARAM("P1B", "tester").GeneratePayrollDate("period_01", "2024", "").success);
 
             Assert.True(param.GeneratePayrollDate("period_01", "2024", "").success);
             Assert.True(param.GeneratePayrollDate("period_01", "2024", "").success);
             Assert.True(param.GeneratePayrollDate("cutoff_26", "2024", "2024").success);
+            Assert.True(param.GeneratePayrollDate("cutoff_30", "2025", "2025").success);
 
             using (var db = new ZentaRaEntities())
             {
@@ -46,6 +50,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
                 var january = db.hr_tr_payroll_period.Single(x => x.landscape == "P1" && x.payroll_period == "cutoff_26" && x.month == "01");
                 Assert.Equal("20231226", january.start_date);
                 Assert.Equal("20240125", january.end_date);
+                // another landscape's periods of the same code stay
+                Assert.Equal(12, db.hr_tr_payroll_period.Count(x => x.landscape == "P1B"));
+                // day 29 after February's clamped 28th
+                Assert.Equal(new[] { "20250129", "20250228", "20250329" }, db.hr_tr_payroll_period.Where(x => x.landscape == "P1" && x.payroll_period == "cutoff_30" && x.month.CompareTo("03") <= 0).OrderBy(x => x.month).Select(x => x.end_date).ToArray());
             }
             var unknown = param.GeneratePayrollDate("no_such_period", "2024", "2024");
             Assert.False(unknown.success);
@@ -122,20 +130,40 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
                 new hr_cu0300 { landscape = "P5", code = "OLD", start_date = "20200101", end_date = "20231231", valuation = "D" },
                 new hr_md_emp_md0001 { landscape = "P5", emp_id = "E1", start_date = "20200101", end_date = "99991231", full_name = "Ani" },
                 new hr_md_emp_md0002 { landscape = "P5", emp_id = "E1", start_date = "20241101", end_date = "99991231", assignment_class = "A", payroll_group = "G5" },
-                new hr_md_emp_md0004 { landscape = "P5", emp_id = "E1", wage_type = "1000", start_date = "20240401", end_date = "99991231", amount = "1", number = 1 });
+                new hr_md_emp_md0004 { landscape = "P5", emp_id = "E1", wage_type = "1000", start_date = "20240401", end_date = "99991231", amount = "1", number = 1 },
+                new hr_md_emp_md0017 { landscape = "P5", emp_id = "E1", start_date = "20200101", end_date = "99991231" });
             TestDb.Sql("INSERT INTO hr_cust_py_custom_logic_running (landscape, logic_group, seq, executed, dll_name, class_name, method_name, method_desc) VALUES ('100', 'CUSTOM_VARIABLE_GLOBAL_CACHE', 1, @executed, @dll, @class, 'CountEmployees', 'test plug-in')",
                 new SqlParameter("@executed", true), new SqlParameter("@dll", typeof(CachePlugin).Assembly.GetName().Name + ".dll"), new SqlParameter("@class", typeof(CachePlugin).FullName));
             var cache = new PayrollDataCache();
 
             cache.GetDataCacheFromDB("P5", "202403", "period_01", "tester");
             cache.GetPersonalDataCacheFromDB("P5", "202403", new List<string> { "E1" }, "G5", "tester");
+            cache.GetPersonalDataCacheFromDB("P5", "202403", new List<string> { "E1" }, "G5", "tester");
 
             Assert.Equal(new[] { "1000" }, cache.hr_cu0300.Select(x => x.code));
+            Assert.Single(cache.hr_md_emp_md0017);
             Assert.Single(cache.base_cust_ref_emp_status);
             Assert.Single(cache.hr_md_emp_md0001);
             Assert.Single(cache.hr_md_emp_md0002);
             Assert.Empty(cache.hr_md_emp_md0004);
             Assert.Equal(1, cache.CustomVariable["EMPLOYEES"]);
+
+            // a period without its month, and a pay group that does not exist, reach the caller
+            Assert.ThrowsAny<Exception>(() => cache.GetDataCacheFromDB("P5", "2024", "period_01", "tester"));
+            Assert.ThrowsAny<Exception>(() => cache.GetPersonalDataCacheFromDB("P5", "202403", new List<string> { "E1" }, "G9", "tester"));
+        }
+
+        [Fact]
+        public void GetRegularPayMDReloadsTheCacheForAnotherLandscapeOfTheSameYear()
+        {
+            TestDb.Add(new hr_cu0300 { landscape = "P7A", code = "A7", start_date = "20240101", end_date = "99991231", valuation = "D" },
+                new hr_cu0300 { landscape = "P7B", code = "B7", start_date = "20240101", end_date = "99991231", valuation = "D" });
+            var cache = new PayrollDataCache();
+            cache.GetDataCacheFromDB("P7A", "202403", "period_01", "tester");
+
+            new HR_PY_SVC_RUN("P7B", "tester").GetRegularPayMD("E1", "P7B", "20240301", "20240331", "period_01", "tester", cache);
+
+            Assert.Equal(new[] { "B7" }, cache.hr_cu0300.Select(x => x.code));
         }
 
         [Fact]
@@ -145,13 +173,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
             TestDb.Add(new hr_cu0312 { landscape = "P6", wage_type = "OT", start_date = "20240101", end_date = "99991231", number_query_param = "dbo.p6_overtime_hours" });
             var cache = new PayrollDataCache();
             cache.GetDataCacheFromDB("P6", "202403", "period_01", "tester");
-            var wageTypes = new List<HR_PY_SVC_RUN.WageType> { new HR_PY_SVC_RUN.WageType { Code = "OT", Number = 1, Rate = 100000 }, new HR_PY_SVC_RUN.WageType { Code = "BASIC", Number = 1, Rate = 5000, Amount = 5000 } };
+            var wageTypes = new List<HR_PY_SVC_RUN.WageType> { new HR_PY_SVC_RUN.WageType { Code = "OT", Number = 1, Rate = 100001 }, new HR_PY_SVC_RUN.WageType { Code = "BASIC", Number = 1, Rate = 5000, Amount = 5000 } };
             var log = new HR_PY_SVC_RUN.PayrollLog { children = new List<HR_PY_SVC_RUN.PayrollLog>() };
 
             var dynamic = new HR_PY_SVC_RUN("P6", "tester").GenerateNumberDynamic(ref wageTypes, ref log, "20240331", "E6", cache);
 
-            // OT: 3.5 hours x 100,000; BASIC has no query and stays as it was
-            Assert.Equal(350000m, dynamic.Single().Amount);
+            // OT: 3.5 hours x 100,001 = 350,003.5, rounded down; BASIC has no query and stays as it was
+            Assert.Equal(350003m, dynamic.Single().Amount);
             Assert.Equal(3.5m, wageTypes[0].Number);
             Assert.Equal(5000m, wageTypes[1].Amount);
         }

@@ -24,7 +24,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
                 new base_cust_ref_emp_area { landscape = "R9", emp_area = "JKT", description = "Jakarta" });
             var before = Mails();
 
-            new HR_PY_SVC_RUN("R9", "tester").SendPaySlipMail("E1", "e1.r9@example.test", "01", "2024", "payroll.r9@example.test", "secret", "JKT", "", "", "");
+            Assert.True(new HR_PY_SVC_RUN("R9", "tester").SendPaySlipMail("E1", "e1.r9@example.test", "01", "2024", "payroll.r9@example.test", "secret", "JKT", "", "", "").success);
 
             var mail = Mails().Except(before).Select(File.ReadAllText).Single(m => m.Contains("To: e1.r9@example.test"));
             Assert.Contains("Subject: Pay Slip Periode January  2024", mail);
@@ -39,6 +39,17 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
                 Assert.Contains(part, mail);
             }
             Assert.DoesNotContain("TAKEHOMEPAY", mail);
+        }
+
+        [Fact]
+        public void PaySlipOfTheHiringMonthWithoutABranchIsSent()
+        {
+            TestDb.Add(new hr_md_emp_md0001 { landscape = "R9C", emp_id = "E1", start_date = "20240115", end_date = "99991231", full_name = "Employee E1" });
+            var before = Mails();
+
+            Assert.True(new HR_PY_SVC_RUN("R9C", "tester").SendPaySlipMail("E1", "e1.r9c@example.test", "01", "2024", "payroll.r9c@example.test", "secret", "", "", "", "").success);
+
+            Assert.Single(Mails().Except(before), f => File.ReadAllText(f).Contains("To: e1.r9c@example.test"));
         }
 
         [Fact]

@@ -78,6 +78,38 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         }
 
         [Fact]
+        public void AHistoryRowThatCannotBeStoredLosesOnlyThatEmployeesHistory()
+        {
+            PayrollLandscape.Seed("R6E", "202401");
+            PayrollLandscape.Employee("R6E", "E1", "20200101", "TK0", "10000000", null, "202401");
+            PayrollLandscape.Employee("R6E", "E2", "20200101", "TK0", "10000000", null, "202401");
+            TestDb.Sql("ALTER TABLE hr_tr0302 ADD CONSTRAINT r6e_no_history_for_e1 CHECK (landscape <> 'R6E' OR employee_id <> 'E1')");
+
+            Assert.Equal("Success Data ( 2 / 2 )", Node(PayrollLandscape.Run("R6E", "202401"), 0));
+            using (var db = new ZentaRaEntities())
+            {
+                Assert.Equal(new[] { "E2" }, db.hr_tr0302.Where(x => x.landscape == "R6E").Select(x => x.employee_id).ToArray());
+            }
+        }
+
+        [Fact]
+        public void EmployeesWithAnEarlierAssignmentOrAServiceEndInTheirFirstYearArePaid()
+        {
+            PayrollLandscape.Seed("R6F", "202401");
+            PayrollLandscape.Employee("R6F", "E1", "20230101", "TK0", "10000000", null, "202401");
+            PayrollLandscape.Employee("R6F", "E2", "20240110", "TK0", "10000000", null, "202401");
+            // E1's earlier, still running assignment has no tax office; E2's service ends on 25 January,
+            // and the landscape has a final move-out reason
+            TestDb.Add(new hr_md_emp_md0002 { landscape = "R6F", emp_id = "E1", start_date = "20200101", end_date = "99991231", assignment_class = "A", movement_type = "01", effective_status = "A", employee_status = "01", payroll_group = "G1" },
+                new hr_md_emp_md0002 { landscape = "R6F", emp_id = "E2", start_date = "20240125", end_date = "99991231", assignment_class = "MSK", movement_type = "02", effective_status = "A", employee_status = "01", payroll_group = "G1" },
+                new base_cust_ref_mov_reason { landscape = "R6F", type = "OUT", final = "Y", reason = "02", status = "T" });
+
+            SolreraResult result = PayrollLandscape.Run("R6F", "202401");
+
+            Assert.Equal("Success Data ( 2 / 2 )", Node(result, 0));
+        }
+
+        [Fact]
         public void PayrollExecutionRefusesWithoutStartedControlOfThePeriod()
         {
             TestDb.Add(new hr_tr_payroll_group_maintenance { landscape = "R6D", payroll_group = "G1", status = "F", periode = "202401", retro_limitation = "202401" },

@@ -18,14 +18,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         public void ExtractPScaleSummarySpreadsSummariesOverTheGradesAndRollsBackOnABadGrade()
         {
             TestDb.Add(new base_cust_ref_pay_grade { landscape = "R8S", pay_grade = "1" }, new base_cust_ref_pay_grade { landscape = "R8S", pay_grade = "2" },
-                new base_cust_ref_pay_grade { landscape = "R8S", pay_grade = "3" }, new base_cust_ref_pay_grade { landscape = "R8S", pay_grade = "5" },
+                new base_cust_ref_pay_grade { landscape = "R8S", pay_grade = "3" }, new base_cust_ref_pay_grade { landscape = "R8S", pay_grade = "12" },
                 new hr_cu0307 { landscape = "R8S", pay_param = "DEFCURRPAYROLL", start_date = "20000101", end_date = "99991231", value = "IDR" },
                 new hr_cu0304 { landscape = "R8S", pay_type = "P", pay_area = "A", pay_class = "C", pay_grade = "9", wage_type = "OLD", start_date = "20200101", amount = 1 },
                 new hr_cu0304_summary { landscape = "R8S", pay_type = "P", pay_area = "A", pay_class = "C", pay_grade_from = "*", pay_grade_to = "2", wage_type = "1000", start_date = "20240101", end_date = "99991231", amount = 5000000 },
                 new hr_cu0304_summary { landscape = "R8S", pay_type = "P", pay_area = "A", pay_class = "C", pay_grade_from = "3", pay_grade_to = "*", wage_type = "1000", start_date = "20240101", end_date = "99991231", amount = 7000000, currency = "USD" });
             var run = new HR_PY_SVC_RUN("R8S", "tester");
-            // Grade 4 does not exist, the old row goes, a blank currency takes the default.
-            var expected = new[] { "1 IDR 5000000", "2 IDR 5000000", "3 USD 7000000", "5 USD 7000000" };
+            // Grades 4 to 11 do not exist, "*" reaches grade 12 by number, the old row goes, a blank
+            // currency takes the default.
+            var expected = new[] { "1 IDR 5000000", "12 USD 7000000", "2 IDR 5000000", "3 USD 7000000" };
 
             var result = new SolreraResult();
             run.ExtractPScaleSummary(ref result);

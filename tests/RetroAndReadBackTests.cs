@@ -138,6 +138,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
                     new[] { "1000", "2000", "3100", "RG", "MRT", "THP" }.Select(w => rows.Where(x => x.wage_type == w).Select(x => decimal.Parse(x.amount, CultureInfo.InvariantCulture)).Single()));
                 Assert.Equal("S", db.hr_tr0302.Single(x => x.landscape == "R7B").run_status);
             }
+            // a cache that holds no employees' part fails the run instead of reporting 0 / 0
+            var failed = new SolreraResult { success = true };
+            new HR_PY_SVC_RUN("R7B", "tester").PayrollExecutionSVC("202401", "G1", "", "", "", "E1", "", false, "", "", false, "", ref failed, new PayrollDataCache());
+            Assert.False(failed.success);
         }
     }
 }

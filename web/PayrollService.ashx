@@ -81,7 +81,7 @@ public class PayrollService : IHttpHandler
             case "GetDataESPT1721II": o = Rows(run.GetDataESPT1721II(P("_landscape"), P("_company_code"), P("_tax_office"), P("_period"), P("_payroll_group"))); break;
             case "ValidateInputData": run.ValidateInputData(P("md_type"), Mode(), J<Dictionary<string, object>>("keys"), J<Dictionary<string, object>>("data"), ref m); o = m; break;
             case "CheckWarning_0003_0004_0005": o = run.CheckWarning_0003_0004_0005(Mode(), P("md_type"), J<Dictionary<string, object>>("keys"), J<Dictionary<string, object>>("data")); break;
-            case "SendPaySlipMail": run.SendPaySlipMail(P("empid"), P("emailAddress"), P("monthParam"), P("yearParam"), P("emailFrom"), P("password"), P("branchCode"), P("positionCode"), P("gradeCode"), P("orgCode")); break;
+            case "SendPaySlipMail": o = run.SendPaySlipMail(P("empid"), P("emailAddress"), P("monthParam"), P("yearParam"), P("emailFrom"), P("password"), P("branchCode"), P("positionCode"), P("gradeCode"), P("orgCode")); break;
             case "SaveFileData": run.SaveFileData(P("name_id"), P("content_type"), Convert.FromBase64String(P("filedata"))); break;
             case "GetFileData": o = Convert.ToBase64String(run.GetFileData(P("name_id"))); break;
             case "InitPayroll": run.InitPayroll(); break;
