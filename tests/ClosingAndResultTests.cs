@@ -24,7 +24,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.Tests
         }
     }
 
-    /// <summary> Results, tax e-filing and closing a period on stored results of real runs. Landscapes R10A, R10C, R10D. </summary>
+    /// <summary> Results, tax e-filing and closing a period on stored results of real runs. Landscapes R10A, R10C, R10D, R10E. </summary>
     public class ClosingAndResultTests : IClassFixture<JanuaryRun>
     {
         [Fact]
