@@ -40,7 +40,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
             // Dates are fixed-width yyyymmdd strings, so CompareTo orders them like dates. The
             // name comes from the record whose validity range covers the first of the payslip
-            // month.
+            // month, and is empty when there is none.
             string empName_ = System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.hr_md_emp_md0001, x => x.landscape == _landscape && x.emp_id == empid && x.start_date.CompareTo(datePSlip) <= 0 && x.end_date.CompareTo(datePSlip) >= 0), x => x.full_name)) ?? "";
             string branch = System.Linq.Queryable.FirstOrDefault(System.Linq.Queryable.Select(System.Linq.Queryable.Where(ent.base_cust_ref_emp_area, x => x.landscape == _landscape && x.emp_area == branchCode), x => x.description)) ?? "";
             // Organisation unit and position are matched against today's date, not the payslip

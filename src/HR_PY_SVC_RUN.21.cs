@@ -232,9 +232,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         // marks the employee as an error, and the error message becomes
                         // run_message.
                         RunningPayroll(con, tr, user, simulate, PYCACHE, ref logtree);
-                    // The sort runs before the commit, so if it throws the employee is rolled back
-                    // and counted as an error only.
-                    user.WTData = user.WTData.OrderBy(x => x.Configuration.seq).ToList();
+                        // The sort runs before the commit, so if it throws the employee is rolled
+                        // back and counted as an error only.
+                        user.WTData = user.WTData.OrderBy(x => x.Configuration.seq).ToList();
                         tr.Commit();
                         isSuccess = true;
                         countSuccess++;
