@@ -13,7 +13,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
         public void ExtractPScaleSummary(ref SolreraResult result)
         {
             // Taken once, so every rebuilt row carries the same created and changed stamp.
-            string strtime = Converter.DatetimeToDateStrDB14(DateTime.Today);
+            string strtime = Converter.DatetimeToDateStrDB14(DateTime.Now);
             ZentaRaEntities ent = new ZentaRaEntities();
 
             ent.Connection.Open();

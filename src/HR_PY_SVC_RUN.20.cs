@@ -160,7 +160,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             startTable = startTable.Replace("@marStatus", marStatus);
             startTable = startTable.Replace("@grade", grade);
 
-            string income = "<table width=\"600\" border =\"0\">@Income<table>";
+            string income = "<table width=\"600\" border =\"0\">@Income</table>";
             string tblIncome = "";
             decimal totalIncome = Convert.ToDecimal("0.0");
             decimal totalDeduc = Convert.ToDecimal("0.0");
@@ -200,7 +200,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                      Amounty = item.amount.ToString();
                      Amountx = Convert.ToDecimal(item.amount.ToString()) + RetroAmount;
                 }
-                Math.Round(Amountx, 2);
+                Amountx = Math.Round(Amountx, 2);
 
              // "{0:0,0}" shows no decimals and groups thousands in the current culture. 1234567.6
              // shows as 1,234,568, and 0 shows as "00".
@@ -208,11 +208,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             
              totalIncome = totalIncome + Amountx;
         }
-        Math.Round(totalIncome, 2);
+        totalIncome = Math.Round(totalIncome, 2);
         tblIncome = tblIncome + "<tr><td width=\"60%\"><strong> Total Pemasukan</strong></td><td align=\"right\"> <strong>" + string.Format("{0:0,0}", totalIncome) + "</strong></td></tr>";
              income=income.Replace("@Income",tblIncome);
 
-        string deduction = "<table width=\"600\" border =\"0\">@Deduc<table>";
+        string deduction = "<table width=\"600\" border =\"0\">@Deduc</table>";
         string tblDeduction = "";
         decimal totalDeduction = Convert.ToDecimal("0.00");
         // Deductions are summed as they are stored and later subtracted from income, so their rows
@@ -244,13 +244,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     Amounty = item.amount.ToString();
                     Amountx = Convert.ToDecimal(item.amount.ToString()) + RetroAmount;
                 }
-                Math.Round(Amountx, 2);
+                Amountx = Math.Round(Amountx, 2);
 
                 tblDeduction = tblDeduction + "<tr><td width=\"60%\">" + item.wtName + "</td> <td align=\"right\">" + string.Format("{0:0,0}", Amountx) + "</td></tr>";
                
              totalDeduction = totalDeduction + Amountx;
         }
-        Math.Round(totalDeduction, 2);
+        totalDeduction = Math.Round(totalDeduction, 2);
 
         tblDeduction = tblDeduction + "<tr><td><strong> Total Potongan </strong></td >" +
                        "<td align=\"right\"><strong>" + string.Format("{0:0,0}", totalDeduction) + "</strong></td></tr>";
@@ -259,7 +259,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
         // Take-home is total income minus total deductions: 7,000,000 − 1,200,000 = 5,800,000.
         takeHome = totalIncome - totalDeduction;
-        Math.Round(takeHome, 2);    
+        takeHome = Math.Round(takeHome, 2);    
         string PayrollHTML = "<table width=\"600\" border =\"0\">" +
             " <tr><td colspan=\"2\">" + income + "</td></tr>" +
             " <tr><td colspan=\"2\">" + deduction + "</td></tr>" +
@@ -292,6 +292,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             // usually carries the SMTP or socket detail.
             _result.message.text = e.InnerException == null ? e.Message : e.InnerException.InnerException == null? e.InnerException.Message : e.InnerException.InnerException.Message;
             _result.success = false;
+        }
+        finally {
+            email.Dispose();
+            SmtpServer.Dispose();
         }
         return _result;
     }
