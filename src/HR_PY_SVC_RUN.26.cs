@@ -31,10 +31,10 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             string periodRun = user.PeriodRun;
             cv cv = new cv { apt = this, payrollUser = user, PYCACHE = PYCACHE };
 
-            // The group run (its users carry the period type) hands over the shared cache, which may hold
-            // another landscape, period or older records: its first employee loads the landscape's
-            // configuration, and each employee its own records. PayrollExecutionSVC runs the employee
-            // its caller loaded into the cache.
+            // The group run (its users carry the period type) hands over the shared cache, which
+            // may hold another landscape, period or older records: its first employee loads the
+            // landscape's configuration, and each employee its own records. PayrollExecutionSVC
+            // runs the employee its caller loaded into the cache.
             if (!string.IsNullOrEmpty(user.PeriodType) && PayrollDataCache.CounterRunning == 1)
                 PYCACHE.GetDataCacheFromDB(_landscape, periodRun, user.PeriodType, _userId);
             if (!string.IsNullOrEmpty(user.PeriodType))
