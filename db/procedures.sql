@@ -3,7 +3,7 @@
 -- SELECT * FROM dbo.<x lowercased>(name => value, ...) with the parameter names the C# code passes.
 -- Loaded by start.sh after db/schema.sql.
 
--- ClearPayrollResultSpecific (DelPYResultPersonal, HR_PY_SVC_RUN.19.cs): deletes one employee's payroll
+-- ClearPayrollResultSpecific (DelPYResultPersonal, HR_PY_SVC_RUN.WarningsAndResults.cs): deletes one employee's payroll
 -- result of one pay period and run period; the run log hr_tr0302 is kept per run period.
 CREATE OR REPLACE FUNCTION dbo.clearpayrollresultspecific(landscape varchar, emp_id varchar,
     pay_period_month varchar, pay_period_year varchar, run_period_month varchar, run_period_year varchar)
@@ -22,7 +22,7 @@ AS $$
         AND t.run_period_month = $5 AND t.run_period_year = $6;
 $$;
 
--- Rpt_HR_PY_eSPT (GetDataESPT2, HR_PY_SVC_RUN.14.cs): the annual 1721-A1 rows, one per employee with payroll
+-- Rpt_HR_PY_eSPT (GetDataESPT2, HR_PY_SVC_RUN.ESPT.cs): the annual 1721-A1 rows, one per employee with payroll
 -- results in the tax year, columns in the order GetDataESPT2 copies them by position. A pay period counts with
 -- its latest run. Figures come from the wage types the payroll parameters (hr_cu0307) name:
 -- A1 = A7 REGGRS, A8 IREGGRS, A9 TOTGRSINCOME, A10 BIAYAJABATANREG + BIAYAJABATANIRREG, A12 = A10 + A11,
@@ -98,7 +98,7 @@ AS $$
     ORDER BY s.employee_id
 $$;
 
--- Rpt_Product_HR_PY_eSPT_1721_II (GetDataESPT1721II, HR_PY_SVC_RUN.14.cs): the monthly 1721-II rows for pay
+-- Rpt_Product_HR_PY_eSPT_1721_II (GetDataESPT1721II, HR_PY_SVC_RUN.ESPT.cs): the monthly 1721-II rows for pay
 -- period yyyyMM, one per employee with results in it (its latest run), columns in the order GetDataESPT1721II
 -- copies them: gross = TOTGRSINCOME, tax = MONTHTAX (wage types named by hr_cu0307). Blank filters select all.
 CREATE OR REPLACE FUNCTION dbo.rpt_product_hr_py_espt_1721_ii(landscape varchar, companycode varchar,
