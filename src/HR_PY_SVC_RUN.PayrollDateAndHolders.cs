@@ -55,124 +55,50 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             public string system_period_from { get; set; }
         }
 
-        private sealed partial class cv
+        private sealed partial class EmployeeRunScope
         {
-            public HR_PY_SVC_RUN apt;
+            public HR_PY_SVC_RUN run;
             public PayrollDataUser payrollUser;
             public PayrollDataCache PYCACHE;
             public String periodPay;
         }
 
-        private class e<A, B>
+        private class OvertimeBracketRow<TWsType, TDayType, TWageType, TDescription, TMin, TMax, TIntervalLow, TIntervalHigh, TConf>
         {
-            public A x;
-            public B y;
-            public e(A x, B y) { this.x = x; this.y = y; }
-        }
-
-        private class cf<A, B, C, D, E, F, G, H, I>
-        {
-            public A ws_type;
-            public B day_type;
-            public C wage_type;
-            public D description;
-            public E min;
-            public F max;
-            public G intervallow;
-            public H intervalhigh;
-            public I conf;
-            public cf(A ws_type, B day_type, C wage_type, D description, E min, F max, G intervallow, H intervalhigh, I conf)
+            public TWsType ws_type;
+            public TDayType day_type;
+            public TWageType wage_type;
+            public TDescription description;
+            public TMin min;
+            public TMax max;
+            public TIntervalLow intervallow;
+            public TIntervalHigh intervalhigh;
+            public TConf conf;
+            public OvertimeBracketRow(TWsType ws_type, TDayType day_type, TWageType wage_type, TDescription description, TMin min, TMax max, TIntervalLow intervallow, TIntervalHigh intervalhigh, TConf conf)
             {
                 this.ws_type = ws_type; this.day_type = day_type; this.wage_type = wage_type; this.description = description;
                 this.min = min; this.max = max; this.intervallow = intervallow; this.intervalhigh = intervalhigh; this.conf = conf;
             }
         }
 
-        private class ci<A, B>
+        private class ConfigurationWageType<TConfig, TWageType>
         {
-            public A config;
-            public B wageType;
-            public ci(A config, B wageType) { this.config = config; this.wageType = wageType; }
-        }
-
-        private class ck<A, B>
-        {
-            public A bfa;
-            public B z;
-            public ck(A bfa, B z) { this.bfa = bfa; this.z = z; }
-        }
-
-        private class cl<A, B>
-        {
-            private readonly A a;
-            public B z;
-            public cl(A a, B z) { this.a = a; this.z = z; }
-            public A aou() { return a; }
-        }
-
-        private class cm<A, B>
-        {
-            private readonly A a;
-            public B z;
-            public cm(A a, B z) { this.a = a; this.z = z; }
-            public A aox() { return a; }
-        }
-
-        private class cn<A, B>
-        {
-            private readonly A a;
-            public B z;
-            public cn(A a, B z) { this.a = a; this.z = z; }
-            public A apa() { return a; }
-        }
-
-        private class co<A, B>
-        {
-            private readonly A a;
-            public B z;
-            public co(A a, B z) { this.a = a; this.z = z; }
-            public A apd() { return a; }
-        }
-
-        private class cp<A, B>
-        {
-            private readonly A a;
-            public B z;
-            public cp(A a, B z) { this.a = a; this.z = z; }
-            public A apg() { return a; }
-        }
-
-        private class cr<A, B>
-        {
-            private readonly A a;
-            public B z;
-            public cr(A a, B z) { this.a = a; this.z = z; }
-            public A apl() { return a; }
+            public TConfig config;
+            public TWageType wageType;
+            public ConfigurationWageType(TConfig config, TWageType wageType) { this.config = config; this.wageType = wageType; }
         }
 
         /// <summary> Public holiday filters: a holiday matches the date of the schedule row it holds. </summary>
-        private class db
+        private class DayTypeHolidayFilter
         {
-            public ck<e<hr_md_emp_md0125, hr_md_emp_md0025>, hr_tm_day_type> atd;
-            public bool ate(hr_tm_public_holiday h) { return h.datespecified == atd.bfa.x.start_date; }
+            public Pair<Pair<hr_md_emp_md0125, hr_md_emp_md0025>, hr_tm_day_type> item;
+            public bool IsOnDate(hr_tm_public_holiday h) { return h.datespecified == item.x.x.start_date; }
         }
 
-        private class dc
+        private class CalendarHolidayFilter
         {
-            public cl<e<hr_md_emp_md0125, hr_md_emp_md0025>, hr_tm_day_type> atf;
-            public bool atg(hr_tm_public_holiday h) { return h.datespecified == atf.aou().x.start_date; }
-        }
-
-        private class dd
-        {
-            public cm<e<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> ath;
-            public bool ati(hr_tm_public_holiday h) { return h.datespecified == ath.aox().x.datespecified; }
-        }
-
-        private class de
-        {
-            public cn<e<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> atj;
-            public bool atk(hr_tm_public_holiday h) { return h.datespecified == atj.apa().x.datespecified; }
+            public Pair<Pair<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> item;
+            public bool IsOnDate(hr_tm_public_holiday h) { return h.datespecified == item.x.x.datespecified; }
         }
     }
 }

@@ -25,9 +25,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 {
     public partial class HR_PY_SVC_RUN
     {
-        private sealed partial class cv
+        private sealed partial class EmployeeRunScope
         {
-            public IEnumerable<base_cust_ref_emp_status> apy(hr_md_emp_md0002 x)
+            public IEnumerable<base_cust_ref_emp_status> EmpStatusParallel(hr_md_emp_md0002 x)
             {
                 // The argument is ignored, so every outer element pairs with the whole cached
                 // list, which is then filtered by the join predicate. AsParallel does not preserve
@@ -35,83 +35,83 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return PYCACHE.base_cust_ref_emp_status.AsParallel();
             }
 
-            public IEnumerable<hr_cu0300> apz(hr_md_emp_md0005 x)
+            public IEnumerable<hr_cu0300> WageTypeConfForWageEntry(hr_md_emp_md0005 x)
             {
                 return PYCACHE.hr_cu0300.AsParallel();
             }
 
-            public IEnumerable<hr_cu0300> aqa(hr_cu0311 y)
+            public IEnumerable<hr_cu0300> WageTypeConfForCu0311(hr_cu0311 y)
             {
                 return PYCACHE.hr_cu0300.AsParallel();
             }
 
-            public IEnumerable<hr_cu0300> aqb(hr_cu0310 y)
+            public IEnumerable<hr_cu0300> WageTypeConfForCu0310(hr_cu0310 y)
             {
                 return PYCACHE.hr_cu0300.AsParallel();
             }
 
-            public IEnumerable<hr_cu0300> aqc(hr_cu0310 y)
+            public IEnumerable<hr_cu0300> WageTypeConfForCu0310Alt(hr_cu0310 y)
             {
                 return PYCACHE.hr_cu0300.AsParallel();
             }
 
-            public IEnumerable<base_cust_ref_emp_status> aqd(hr_md_emp_md0002 x)
+            public IEnumerable<base_cust_ref_emp_status> EmpStatusWithoutHiring(hr_md_emp_md0002 x)
             {
                 // This returns the cached list without AsParallel, so its order is kept.
                 return PYCACHE.base_cust_ref_emp_status;
             }
 
-            public IEnumerable<base_cust_ref_emp_status> aqe(hr_md_emp_md0002 x)
+            public IEnumerable<base_cust_ref_emp_status> EmpStatusAfterHiring(hr_md_emp_md0002 x)
             {
                 return PYCACHE.base_cust_ref_emp_status;
             }
 
-            public bool aqf(hr_md_emp_md0039 a)
+            public bool IsJoinDateRecord(hr_md_emp_md0039 a)
             {
                 // This keeps only this employee's rows with date type "01".
                 return a.emp_id == payrollUser.EmpID && a.date_type == "01";
             }
 
-            public bool aqg(hr_tr0301_new x)
+            public bool IsPayPeriodResult(hr_tr0301_new x)
             {
                 // periodPay is read as year in the first 4 characters and month in the next 2. A
                 // string shorter than 6 characters throws ArgumentOutOfRangeException.
                 return x.pay_period_month == periodPay.Substring(4, 2) && x.pay_period_year == periodPay.Substring(0, 4);
             }
 
-            public bool aqh(hr_tr0301_new x)
+            public bool IsEarlierPayMonthResult(hr_tr0301_new x)
             {
                 // Matches earlier months of the same year. The string comparison orders months
                 // correctly only when they are zero-padded to two digits, for example "03" < "10".
                 return x.pay_period_month.CompareTo(periodPay.Substring(4, 2)) < 0 && x.pay_period_year == periodPay.Substring(0, 4);
             }
 
-            public bool aqi(hr_tr0301_new x)
+            public bool IsRunPeriodResultAlt(hr_tr0301_new x)
             {
                 // Matches rows for the run period, which can differ from the pay period being
                 // calculated.
                 return x.run_period_month == payrollUser.PeriodRun.Substring(4, 2) && x.run_period_year == payrollUser.PeriodRun.Substring(0, 4);
             }
 
-            public bool aqj(hr_tr0300_new x)
+            public bool IsRunPeriodHeader(hr_tr0300_new x)
             {
                 return x.run_period_month == payrollUser.PeriodRun.Substring(4, 2) && x.run_period_year == payrollUser.PeriodRun.Substring(0, 4);
             }
 
-            public bool aqk(hr_tr0301_new x)
+            public bool IsRunPeriodResult(hr_tr0301_new x)
             {
                 return x.run_period_month == payrollUser.PeriodRun.Substring(4, 2) && x.run_period_year == payrollUser.PeriodRun.Substring(0, 4);
             }
 
-            public bool aql(hr_tr0301_cum_new x)
+            public bool IsRunPeriodCumulation(hr_tr0301_cum_new x)
             {
                 return x.run_period_month == payrollUser.PeriodRun.Substring(4, 2) && x.run_period_year == payrollUser.PeriodRun.Substring(0, 4);
             }
         }
 
-        private sealed partial class cw
+        private sealed partial class PayPeriodScope
         {
-            public cv aqm;
+            public EmployeeRunScope employeeScope;
             public String stStartPeriod;
             public String stEndPeriod;
             public String monthBeforeAwalPeriodPay;
@@ -132,7 +132,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             public String[] thrWTCodeSplit;
             public WageType thrWT;
             public String prevPayMonth;
-            public bool aqn(hr_cu0300 x)
+            public bool IsWageTypeConfInPeriod(hr_cu0300 x)
             {
                 // Overlap test with inclusive bounds. It is true when the record covers the period
                 // start, covers the period end, or lies wholly inside the period. For example,
@@ -150,21 +150,21 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return true;
             }
 
-            public bool aqo(base_cust_parameter x)
+            public bool IsTaxRoundingDirectionParam(base_cust_parameter x)
             {
                 // Picks parameter rows whose validity overlaps the pay period, inclusive at both
                 // ends. More than one row can match.
-                return x.landscape == aqm.apt._landscape && x.param == "HR_PY_TAX_ROUNDING_DIRECTION" && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
+                return x.landscape == employeeScope.run._landscape && x.param == "HR_PY_TAX_ROUNDING_DIRECTION" && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
             }
 
-            public bool aqp(base_cust_parameter x)
+            public bool IsTaxRoundingDecimalParam(base_cust_parameter x)
             {
-                return x.landscape == aqm.apt._landscape && x.param == "HR_PY_TAX_ROUNDING_DECIMAL" && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
+                return x.landscape == employeeScope.run._landscape && x.param == "HR_PY_TAX_ROUNDING_DECIMAL" && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
             }
 
-            public bool aqq(hr_md_emp_md0002 x)
+            public bool IsAssignmentInPeriod(hr_md_emp_md0002 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
                     if (x.start_date.CompareTo(stStartPeriod) > 0 || x.end_date.CompareTo(stStartPeriod) < 0)
                     {
@@ -180,9 +180,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool aqr(hr_md_emp_md0003 x)
+            public bool IsPayBasicInPeriod(hr_md_emp_md0003 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
                     if (x.start_date.CompareTo(stStartPeriod) > 0 || x.end_date.CompareTo(stStartPeriod) < 0)
                     {
@@ -198,11 +198,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool aqs(e<hr_md_emp_md0005, hr_cu0300> a)
+            public bool IsWageEntryInPeriod(Pair<hr_md_emp_md0005, hr_cu0300> a)
             {
                 // The wage record itself must lie wholly inside the period, while its
                 // configuration only needs to overlap it.
-                if (a.x.landscape == aqm.apt._landscape && a.y.landscape == aqm.apt._landscape && a.x.wage_type == a.y.code && a.x.emp_id == aqm.payrollUser.EmpID && a.x.start_date.CompareTo(stStartPeriod) >= 0 && a.x.end_date.CompareTo(stEndPeriod) <= 0)
+                if (a.x.landscape == employeeScope.run._landscape && a.y.landscape == employeeScope.run._landscape && a.x.wage_type == a.y.code && a.x.emp_id == employeeScope.payrollUser.EmpID && a.x.start_date.CompareTo(stStartPeriod) >= 0 && a.x.end_date.CompareTo(stEndPeriod) <= 0)
                 {
                     if (a.y.start_date.CompareTo(stStartPeriod) > 0 || a.y.end_date.CompareTo(stStartPeriod) < 0)
                     {
@@ -218,7 +218,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public WageType aqt(WageTypeDecrypt x)
+            public WageType ToWageType(WageTypeDecrypt x)
             {
 
                 // Rate is the per-unit amount: the stored Amount, decrypted first when isEncrypted
@@ -229,9 +229,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return new WageType { Code = x.Code, StartDate = x.StartDate, EndDate = x.EndDate, Description = x.Description, Number = x.Number, Rate = isEncrypted == "1" ? Decimal.Parse(SQLUtil.SDE(x.Amount, "<DECRYPTION_KEY>"), numberInfo) : Decimal.Parse(x.Amount, numberInfo), Amount = isEncrypted == "1" ? SolreraRound((x.Number * Decimal.Parse(SQLUtil.SDE(x.Amount, "<DECRYPTION_KEY>"), numberInfo)), 0, "D") : SolreraRound((x.Number * Decimal.Parse(x.Amount, numberInfo)), 0, "D"), Curr = x.Curr, Flag = x.Flag, Configuration = x.Configuration };
             }
 
-            public bool aqu(hr_md_emp_md0039 x)
+            public bool IsMd0039InPeriod(hr_md_emp_md0039 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
                     if (x.start_date.CompareTo(stStartPeriod) > 0 || x.end_date.CompareTo(stStartPeriod) < 0)
                     {
@@ -247,15 +247,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool aqv(base_cust_parameter x)
+            public bool IsMegaTcParam(base_cust_parameter x)
             {
                 // Same overlap rule as the rounding parameters, applied to this parameter name.
-                return x.landscape == aqm.apt._landscape && x.param == "HR_PY_MEGA_TC" && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
+                return x.landscape == employeeScope.run._landscape && x.param == "HR_PY_MEGA_TC" && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
             }
 
-            public bool aqw(hr_md_emp_md0025 x)
+            public bool IsWorkScheduleUpToTimesheetEnd(hr_md_emp_md0025 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
                     if (x.start_date.CompareTo(stStartPeriod) > 0 || x.end_date.CompareTo(stStartPeriod) < 0)
                     {
@@ -274,42 +274,42 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool aqx(hr_md_emp_md0025 x)
+            public bool IsWorkScheduleInPeriod(hr_md_emp_md0025 x)
             {
                 // This is a plain inclusive overlap and is equivalent to the nested form used in
-                // aqq.
-                return x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
+                // IsAssignmentInPeriod.
+                return x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
             }
 
-            public bool aqy(hr_md_emp_md0125 x)
+            public bool IsPersonalDayTypeInPeriod(hr_md_emp_md0125 x)
             {
-                return x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
+                return x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID && x.start_date.CompareTo(stEndPeriod) <= 0 && x.end_date.CompareTo(stStartPeriod) >= 0;
             }
 
-            public IEnumerable<hr_md_emp_md0025> aqz(hr_md_emp_md0125 x)
+            public IEnumerable<hr_md_emp_md0025> WorkSchedules(hr_md_emp_md0125 x)
             {
                 // Cross-join source. The argument is ignored and every record pairs with all
                 // schedules.
                 return workScheduleGen.AsParallel();
             }
 
-            public IEnumerable<hr_md_emp_md0025> ara(hr_md_emp_md0125 x)
+            public IEnumerable<hr_md_emp_md0025> WorkSchedulesProrate(hr_md_emp_md0125 x)
             {
                 return workScheduleGenProrate.AsParallel();
             }
 
-            public IEnumerable<hr_md_emp_md0025> arb(hr_tm_workschedule_calender x)
+            public IEnumerable<hr_md_emp_md0025> CalendarWorkSchedulesProrate(hr_tm_workschedule_calender x)
             {
                 return workScheduleGenProrate.AsParallel();
             }
 
-            public bool arc(cm<e<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
+            public bool IsCalendarDayInPeriod(Pair<Pair<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
             {
                 // && binds tighter than ||. When normalWS is set, any calendar row of that
                 // schedule type passes, whether or not it matches the employee's ws_type.
-                if (a.aox().x.workschedule_type == a.aox().y.ws_type && normalWS == "" || a.aox().x.workschedule_type == normalWS)
+                if (a.x.x.workschedule_type == a.x.y.ws_type && normalWS == "" || a.x.x.workschedule_type == normalWS)
                 {
-                    if ((a.aox().x.day_type == a.z.day_type) && (a.aox().x.datespecified.CompareTo(stStartPeriod) >= 0 && a.aox().x.datespecified.CompareTo(stEndPeriod) <= 0))
+                    if ((a.x.x.day_type == a.y.day_type) && (a.x.x.datespecified.CompareTo(stStartPeriod) >= 0 && a.x.x.datespecified.CompareTo(stEndPeriod) <= 0))
                     {
                         return true;
                     }
@@ -317,19 +317,19 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public IEnumerable<hr_md_emp_md0025> ard(hr_tm_workschedule_calender x)
+            public IEnumerable<hr_md_emp_md0025> CalendarWorkSchedules(hr_tm_workschedule_calender x)
             {
                 return workScheduleGen.AsParallel();
             }
 
-            public bool are(cn<e<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
+            public bool IsCalendarDayInSchedule(Pair<Pair<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
             {
-                if (a.apa().x.workschedule_type == a.apa().y.ws_type && normalWS == "" || a.apa().x.workschedule_type == normalWS)
+                if (a.x.x.workschedule_type == a.x.y.ws_type && normalWS == "" || a.x.x.workschedule_type == normalWS)
                 {
                     // With no normalWS, the calendar day must fall inside the schedule record's
                     // own validity. With normalWS, it must fall inside the pay period instead.
                     // Both branches also require the day types to match.
-                    if (((a.apa().y.start_date.CompareTo(a.apa().x.datespecified) <= 0 && a.apa().y.end_date.CompareTo(a.apa().x.datespecified) >= 0) && normalWS == "" || (stStartPeriod.CompareTo(a.apa().x.datespecified) <= 0 && stEndPeriod.CompareTo(a.apa().x.datespecified) >= 0) && normalWS != "") && a.apa().x.day_type == a.z.day_type)
+                    if (((a.x.y.start_date.CompareTo(a.x.x.datespecified) <= 0 && a.x.y.end_date.CompareTo(a.x.x.datespecified) >= 0) && normalWS == "" || (stStartPeriod.CompareTo(a.x.x.datespecified) <= 0 && stEndPeriod.CompareTo(a.x.x.datespecified) >= 0) && normalWS != "") && a.x.x.day_type == a.y.day_type)
                     {
                         return true;
                     }
@@ -337,16 +337,16 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public IEnumerable<hr_md_emp_md0025> arf(hr_tm_workschedule_calender x)
+            public IEnumerable<hr_md_emp_md0025> CalendarWorkSchedulesProrateAlt(hr_tm_workschedule_calender x)
             {
                 return workScheduleGenProrate.AsParallel();
             }
 
-            public bool arg(co<e<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
+            public bool IsCalendarDayInScheduleAlt(Pair<Pair<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
             {
-                if (a.apd().x.workschedule_type == a.apd().y.ws_type && normalWS == "" || a.apd().x.workschedule_type == normalWS)
+                if (a.x.x.workschedule_type == a.x.y.ws_type && normalWS == "" || a.x.x.workschedule_type == normalWS)
                 {
-                    if (((a.apd().y.start_date.CompareTo(a.apd().x.datespecified) <= 0 && a.apd().y.end_date.CompareTo(a.apd().x.datespecified) >= 0) && normalWS == "" || (stStartPeriod.CompareTo(a.apd().x.datespecified) <= 0 && stEndPeriod.CompareTo(a.apd().x.datespecified) >= 0) && normalWS != "") && a.apd().x.day_type == a.z.day_type)
+                    if (((a.x.y.start_date.CompareTo(a.x.x.datespecified) <= 0 && a.x.y.end_date.CompareTo(a.x.x.datespecified) >= 0) && normalWS == "" || (stStartPeriod.CompareTo(a.x.x.datespecified) <= 0 && stEndPeriod.CompareTo(a.x.x.datespecified) >= 0) && normalWS != "") && a.x.x.day_type == a.y.day_type)
                     {
                         return true;
                     }
@@ -354,16 +354,16 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public IEnumerable<hr_md_emp_md0025> arh(hr_tm_workschedule_calender x)
+            public IEnumerable<hr_md_emp_md0025> CalendarWorkSchedulesProrateExtra(hr_tm_workschedule_calender x)
             {
                 return workScheduleGenProrate.AsParallel();
             }
 
-            public bool ari(cp<e<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
+            public bool IsCalendarDayInPeriodAlt(Pair<Pair<hr_tm_workschedule_calender, hr_md_emp_md0025>, hr_tm_day_type> a)
             {
-                if (a.apg().x.workschedule_type == a.apg().y.ws_type && normalWS == "" || a.apg().x.workschedule_type == normalWS)
+                if (a.x.x.workschedule_type == a.x.y.ws_type && normalWS == "" || a.x.x.workschedule_type == normalWS)
                 {
-                    if ((a.apg().x.day_type == a.z.day_type) && (a.apg().x.datespecified.CompareTo(stStartPeriod) >= 0 && a.apg().x.datespecified.CompareTo(stEndPeriod) <= 0))
+                    if ((a.x.x.day_type == a.y.day_type) && (a.x.x.datespecified.CompareTo(stStartPeriod) >= 0 && a.x.x.datespecified.CompareTo(stEndPeriod) <= 0))
                     {
                         return true;
                     }
@@ -371,20 +371,20 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool arj(PersonalWorkShedule x)
+            public bool IsDayUpToTimesheetEnd(PersonalWorkShedule x)
             {
-                // This ends at the timesheet bound, whereas ark ends at the pay period end.
+                // This ends at the timesheet bound, whereas IsDayInPeriod ends at the pay period end.
                 return x.DateSpecified.CompareTo(stStartPeriod) >= 0 && x.DateSpecified.CompareTo(stEndPeriod_TM) <= 0;
             }
 
-            public bool ark(PersonalWorkShedule x)
+            public bool IsDayInPeriod(PersonalWorkShedule x)
             {
                 return x.DateSpecified.CompareTo(stStartPeriod) >= 0 && x.DateSpecified.CompareTo(stEndPeriod) <= 0;
             }
 
-            public bool arl(hr_md_emp_md0019 x)
+            public bool IsMd0019UpToTimesheetEnd(hr_md_emp_md0019 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
                     if (x.start_date.CompareTo(stStartPeriod) > 0 || x.end_date.CompareTo(stStartPeriod) < 0)
                     {
@@ -400,12 +400,12 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool arm(hr_md_emp_md0019 x)
+            public bool IsMd0019InTimesheetPeriod(hr_md_emp_md0019 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
-                    // Both bounds here use the timesheet window, unlike arl, which starts from the
-                    // pay period start.
+                    // Both bounds here use the timesheet window, unlike IsMd0019UpToTimesheetEnd,
+                    // which starts from the pay period start.
                     if (x.start_date.CompareTo(stStartPeriod_TM) > 0 || x.end_date.CompareTo(stStartPeriod_TM) < 0)
                     {
                         if (x.start_date.CompareTo(stEndPeriod_TM) > 0 || x.end_date.CompareTo(stEndPeriod_TM) < 0)
@@ -420,9 +420,9 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool arn(hr_md_emp_md0018 x)
+            public bool IsAbsenceInTimesheetPeriod(hr_md_emp_md0018 x)
             {
-                if (x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID)
+                if (x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID)
                 {
                     if (x.start_date.CompareTo(stStartPeriod_TM) > 0 || x.end_date.CompareTo(stStartPeriod_TM) < 0)
                     {
@@ -438,37 +438,37 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool aro(hr_md_emp_md0016 x)
+            public bool IsOvertimeInWindow(hr_md_emp_md0016 x)
             {
                 // The window depends on the parameter. Only the exact value "YES" switches to the
                 // timesheet window (the _TM bounds); any other value, including null, uses the pay
                 // period.
-                return x.landscape == aqm.apt._landscape && x.emp_id == aqm.payrollUser.EmpID && (x.start_date.CompareTo(stStartPeriod) >= 0 && x.end_date.CompareTo(stEndPeriod) <= 0 && paramUsingTimesheetScheduleInOvertime != "YES" || x.start_date.CompareTo(stStartPeriod_TM) >= 0 && x.end_date.CompareTo(stEndPeriod_TM) <= 0 && paramUsingTimesheetScheduleInOvertime == "YES");
+                return x.landscape == employeeScope.run._landscape && x.emp_id == employeeScope.payrollUser.EmpID && (x.start_date.CompareTo(stStartPeriod) >= 0 && x.end_date.CompareTo(stEndPeriod) <= 0 && paramUsingTimesheetScheduleInOvertime != "YES" || x.start_date.CompareTo(stStartPeriod_TM) >= 0 && x.end_date.CompareTo(stEndPeriod_TM) <= 0 && paramUsingTimesheetScheduleInOvertime == "YES");
             }
 
-            public IEnumerable<hr_md_emp_md0025> arp(hr_md_emp_md0016 x)
+            public IEnumerable<hr_md_emp_md0025> OvertimeWorkSchedules(hr_md_emp_md0016 x)
             {
                 return workScheduleGen;
             }
 
-            public PersonalOvertime arq(e<hr_md_emp_md0016, hr_md_emp_md0025> a)
+            public PersonalOvertime ToPersonalOvertime(Pair<hr_md_emp_md0016, hr_md_emp_md0025> a)
             {
                 // normalWS, when set, overrides the schedule type taken from the employee's
                 // schedule record.
                 return new PersonalOvertime { wstype = normalWS == "" ? a.y.ws_type : normalWS, daytype = a.x.day_type, overtime_data = a.x };
             }
 
-            public IEnumerable<PersonalWorkShedule> arr(PersonalOvertime x)
+            public IEnumerable<PersonalWorkShedule> PersonalWorkShedules(PersonalOvertime x)
             {
                 return personalWorkShedule.AsParallel();
             }
 
-            public IEnumerable<WageType> ars(hr_cu0305 x)
+            public IEnumerable<WageType> CumulationRegularPayroll(hr_cu0305 x)
             {
                 return regularPayroll;
             }
 
-            public bool art(e<hr_cu0305, WageType> a)
+            public bool IsCumulationRuleInPeriod(Pair<hr_cu0305, WageType> a)
             {
                 // A wage-type code match alone is not enough; the rule record's validity must also
                 // overlap the pay period.
@@ -487,13 +487,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public bool aru(hr_md_emp_md0002 x)
+            public bool IsHiringInPeriod(hr_md_emp_md0002 x)
             {
                 // A hiring movement dated inside the pay period, boundaries included.
-                return x.start_date.CompareTo(stEndPeriod) <= 0 && x.start_date.CompareTo(stStartPeriod) >= 0 && x.movement_type == aqm.apt.move_type_code_hiring;
+                return x.start_date.CompareTo(stEndPeriod) <= 0 && x.start_date.CompareTo(stStartPeriod) >= 0 && x.movement_type == employeeScope.run.move_type_code_hiring;
             }
 
-            public bool arv(e<hr_md_emp_md0002, base_cust_ref_emp_status> a)
+            public bool IsNonPayrollStatusInPeriod(Pair<hr_md_emp_md0002, base_cust_ref_emp_status> a)
             {
                 // Only statuses whose payroll flag is null or not 1 are matched. The assignment
                 // must start or end inside the period, so one that spans the whole period without
@@ -505,7 +505,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
                 return false;
             }
-            public bool arw(e<hr_md_emp_md0002, base_cust_ref_emp_status> a)
+            public bool IsNonPayrollStatusInPeriodAfterHiring(Pair<hr_md_emp_md0002, base_cust_ref_emp_status> a)
             {
                 if (a.x.landscape == a.y.landscape && a.x.employee_status == a.y.emp_status && (a.y.payroll == null || a.y.payroll != 1))
                 {
@@ -515,17 +515,17 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 return false;
             }
 
-            public IEnumerable<base_cust_ref_jamsostek_pension> arx(hr_cu0300 x)
+            public IEnumerable<base_cust_ref_jamsostek_pension> JamsostekRules(hr_cu0300 x)
             {
                 return personalJamsostek.AsParallel();
             }
 
-            public IEnumerable<WageType> ary(e<hr_cu0300, base_cust_ref_jamsostek_pension> a)
+            public IEnumerable<WageType> CumulationWageTypes(Pair<hr_cu0300, base_cust_ref_jamsostek_pension> a)
             {
                 return cumulationWT.AsParallel();
             }
 
-            public WageType arz(cr<e<hr_cu0300, base_cust_ref_jamsostek_pension>, WageType> a)
+            public WageType ToContributionWageType(Pair<Pair<hr_cu0300, base_cust_ref_jamsostek_pension>, WageType> a)
             {
                 // This builds one contribution line for each pairing of a configured wage type, a
                 // contribution rule and a cumulated wage. The employer percentage applies only
@@ -534,15 +534,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 // Rate / 100, rounded. For example, 4 on a Rate of 5,000,000 gives Number 0.04 and
                 // Amount 200,000. A null percentage throws on .Value, and an empty valuation
                 // throws on [0].
-                return new WageType { Code = a.apl().x.code, StartDate = stStartPeriod, EndDate = stEndPeriod, Description = a.apl().x.description, Number = a.apl().x.code == a.apl().y.employer_wt ? a.apl().y.employer_percentage.Value / 100 : a.apl().y.employee_percentage.Value / 100, Rate = a.z.Rate, Amount = a.apl().x.code == a.apl().y.employer_wt ? SolreraRound(a.apl().y.employer_percentage.Value * a.z.Rate / 100, 0, "D") : SolreraRound(a.apl().y.employee_percentage.Value * a.z.Rate / 100, 0, "D"), Configuration = a.apl().x, Flag = a.apl().x.valuation[0].ToString() };
+                return new WageType { Code = a.x.x.code, StartDate = stStartPeriod, EndDate = stEndPeriod, Description = a.x.x.description, Number = a.x.x.code == a.x.y.employer_wt ? a.x.y.employer_percentage.Value / 100 : a.x.y.employee_percentage.Value / 100, Rate = a.y.Rate, Amount = a.x.x.code == a.x.y.employer_wt ? SolreraRound(a.x.y.employer_percentage.Value * a.y.Rate / 100, 0, "D") : SolreraRound(a.x.y.employee_percentage.Value * a.y.Rate / 100, 0, "D"), Configuration = a.x.x, Flag = a.x.x.valuation[0].ToString() };
             }
 
-            public IEnumerable<base_cust_ref_jamsostek_pension> asa(hr_cu0300 x)
+            public IEnumerable<base_cust_ref_jamsostek_pension> PensionRules(hr_cu0300 x)
             {
                 return personalPension;
             }
 
-            public IEnumerable<WageType> asb(e<hr_cu0300, base_cust_ref_jamsostek_pension> a)
+            public IEnumerable<WageType> CumulationWageTypesAlt(Pair<hr_cu0300, base_cust_ref_jamsostek_pension> a)
             {
                 return cumulationWT;
             }

@@ -29,7 +29,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
             log.children = new List<PayrollLog>();
 
             string periodRun = user.PeriodRun;
-            cv cv = new cv { apt = this, payrollUser = user, PYCACHE = PYCACHE };
+            EmployeeRunScope employeeScope = new EmployeeRunScope { run = this, payrollUser = user, PYCACHE = PYCACHE };
 
             // The group run (its users carry the period type) hands over the shared cache, which
             // may hold another landscape, period or older records: its first employee loads the
@@ -63,148 +63,148 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
             foreach (hr_tr_payroll_period period in payPeriods)
             {
-                cv.periodPay = period.year + period.month;
-                cw cw = new cw { aqm = cv, stStartPeriod = PayrollPeriodStart(period), stEndPeriod = PayrollPeriodEnd(period) };
-                cw.stStartPeriod_TM = cw.stStartPeriod;
-                cw.stEndPeriod_TM = cw.stEndPeriod;
-                cw.normalWS = "";
-                cw.paramUsingTimesheetScheduleInOvertime = "";
-                cw.numberInfo = CultureInfo.CurrentCulture.NumberFormat;
-                cw.monthBeforeAwalPeriodPay = Converter.DatetimeToDateStrDB8(Converter.DateStrDB8ToDatetime(cv.periodPay + "01").AddMonths(-1)).Substring(4, 2);
+                employeeScope.periodPay = period.year + period.month;
+                PayPeriodScope periodScope = new PayPeriodScope { employeeScope = employeeScope, stStartPeriod = PayrollPeriodStart(period), stEndPeriod = PayrollPeriodEnd(period) };
+                periodScope.stStartPeriod_TM = periodScope.stStartPeriod;
+                periodScope.stEndPeriod_TM = periodScope.stEndPeriod;
+                periodScope.normalWS = "";
+                periodScope.paramUsingTimesheetScheduleInOvertime = "";
+                periodScope.numberInfo = CultureInfo.CurrentCulture.NumberFormat;
+                periodScope.monthBeforeAwalPeriodPay = Converter.DatetimeToDateStrDB8(Converter.DateStrDB8ToDatetime(employeeScope.periodPay + "01").AddMonths(-1)).Substring(4, 2);
 
                 // the personal cache holds the records of one period
                 if (payPeriods.Count > 1)
-                    PYCACHE.GetPersonalDataCacheFromDB(_landscape, cv.periodPay, new List<string> { user.EmpID }, user.PayGroup, _userId);
+                    PYCACHE.GetPersonalDataCacheFromDB(_landscape, employeeScope.periodPay, new List<string> { user.EmpID }, user.PayGroup, _userId);
                 InitPayroll();
-                SetParamsValue(cw.stStartPeriod, cw.stEndPeriod);
-                HR_PY_TAX_ROUNDING_DIRECTION = SystemParamConf.Where(cw.aqo).Select(ParameterValue).FirstOrDefault() ?? HR_PY_TAX_ROUNDING_DIRECTION;
-                int.TryParse(SystemParamConf.Where(cw.aqp).Select(ParameterValueKey).FirstOrDefault(), out HR_PY_TAX_ROUNDING_DECIMAL);
+                SetParamsValue(periodScope.stStartPeriod, periodScope.stEndPeriod);
+                HR_PY_TAX_ROUNDING_DIRECTION = SystemParamConf.Where(periodScope.IsTaxRoundingDirectionParam).Select(ParameterValue).FirstOrDefault() ?? HR_PY_TAX_ROUNDING_DIRECTION;
+                int.TryParse(SystemParamConf.Where(periodScope.IsTaxRoundingDecimalParam).Select(ParameterValueKey).FirstOrDefault(), out HR_PY_TAX_ROUNDING_DECIMAL);
 
-                PayrollLog periodLog = CreateLog(string.Format("Pay Period {0} ({1} - {2}), Run Period {3}", cv.periodPay, cw.stStartPeriod, cw.stEndPeriod, periodRun), "icon-book_go");
+                PayrollLog periodLog = CreateLog(string.Format("Pay Period {0} ({1} - {2}), Run Period {3}", employeeScope.periodPay, periodScope.stStartPeriod, periodScope.stEndPeriod, periodRun), "icon-book_go");
                 periodLog.leaf = false;
                 log.children.Add(periodLog);
 
                 //assignment and pay basic valid in the period
-                List<hr_md_emp_md0002> empAssignment = PYCACHE.hr_md_emp_md0002.Where(cw.aqq).OrderBy(Md0002StartDate).ThenBy(Md0002EndDate).ToList();
-                List<hr_md_emp_md0003> payBasic = PYCACHE.hr_md_emp_md0003.Where(cw.aqr).OrderBy(Md0003StartDate).ThenBy(Md0003EndDate).ToList();
-                cw.empAssignmentEffPayPeriod = empAssignment.LastOrDefault();
-                cw.payBasicEffPayPeriod = payBasic.LastOrDefault();
+                List<hr_md_emp_md0002> empAssignment = PYCACHE.hr_md_emp_md0002.Where(periodScope.IsAssignmentInPeriod).OrderBy(Md0002StartDate).ThenBy(Md0002EndDate).ToList();
+                List<hr_md_emp_md0003> payBasic = PYCACHE.hr_md_emp_md0003.Where(periodScope.IsPayBasicInPeriod).OrderBy(Md0003StartDate).ThenBy(Md0003EndDate).ToList();
+                periodScope.empAssignmentEffPayPeriod = empAssignment.LastOrDefault();
+                periodScope.payBasicEffPayPeriod = payBasic.LastOrDefault();
                 user.hr_pay_run.period_year = period.year;
-                if (empAssignment.SelectMany(cv.apy, PairEmployeeStatus).Where(IsPayrollStatus).Select(StatusEmployeeId).FirstOrDefault() == null)
+                if (empAssignment.SelectMany(employeeScope.EmpStatusParallel, PairEmployeeStatus).Where(IsPayrollStatus).Select(StatusEmployeeId).FirstOrDefault() == null)
                 {
                     periodLog.children.Add(CreateLog("No assignment with payroll status in the pay period", "icon-report_link"));
                     continue;
                 }
-                periodLog.children.Add(CreateLog(string.Format("Assignment : {0} - {1} - {2}; Pay Basic : {3} - {4}", cw.empAssignmentEffPayPeriod.start_date, cw.empAssignmentEffPayPeriod.payroll_group, cw.empAssignmentEffPayPeriod.employee_status,
-                    cw.payBasicEffPayPeriod == null ? "" : cw.payBasicEffPayPeriod.pay_grade, cw.payBasicEffPayPeriod == null ? "" : cw.payBasicEffPayPeriod.tax_status), "icon-report_link"));
+                periodLog.children.Add(CreateLog(string.Format("Assignment : {0} - {1} - {2}; Pay Basic : {3} - {4}", periodScope.empAssignmentEffPayPeriod.start_date, periodScope.empAssignmentEffPayPeriod.payroll_group, periodScope.empAssignmentEffPayPeriod.employee_status,
+                    periodScope.payBasicEffPayPeriod == null ? "" : periodScope.payBasicEffPayPeriod.pay_grade, periodScope.payBasicEffPayPeriod == null ? "" : periodScope.payBasicEffPayPeriod.tax_status), "icon-report_link"));
 
                 //personal work schedule: personal day types before the work schedule calendar
-                cw.workScheduleGen = PYCACHE.hr_md_emp_md0025.Where(cw.aqw).OrderBy(Md0025StartDate).ThenBy(Md0025EndDate).ToList();
-                cw.workScheduleGenProrate = PYCACHE.hr_md_emp_md0025.Where(cw.aqx).OrderBy(Md0025StartKey).ThenBy(Md0025EndKey).ToList();
-                List<hr_md_emp_md0125> personalDayType = PYCACHE.hr_md_emp_md0125.Where(cw.aqy).ToList();
-                List<PersonalWorkShedule> wsDay = personalDayType.SelectMany(cw.aqz, PairDayTypeAssignment).SelectMany(DayTypesParallel, PairAssignmentDayType).Where(IsMatchingDayType).Select(ToPersonalWorkSchedule).ToList();
-                List<PersonalWorkShedule> wsCal = wsCalConf.SelectMany(cw.ard, PairCalendarScheduleAlt).SelectMany(CalendarDayTypesAlt, PairCalendarDayTypeAlt).Where(cw.are).Select(ToCalendarWorkScheduleAlt).ToList();
-                cw.personalWorkShedule = wsDay.Concat(wsCal.Where(x => !wsDay.Any(y => y.DateSpecified == x.DateSpecified))).Where(cw.arj).ToList();
-                wsDay = personalDayType.SelectMany(cw.ara, PairDayTypeAssignmentAlt).SelectMany(DayTypesParallelAlt, PairAssignmentDayTypeAlt).Where(IsMatchingDayTypeAlt).Select(ToPersonalWorkScheduleAlt).ToList();
-                wsCal = wsCalConf.SelectMany(cw.arb, PairCalendarSchedule).SelectMany(CalendarDayTypes, PairCalendarDayType).Where(cw.arc).Select(ToCalendarWorkSchedule).ToList();
-                List<PersonalWorkShedule> workShedule = wsDay.Concat(wsCal.Where(x => !wsDay.Any(y => y.DateSpecified == x.DateSpecified))).Where(cw.ark).ToList();
+                periodScope.workScheduleGen = PYCACHE.hr_md_emp_md0025.Where(periodScope.IsWorkScheduleUpToTimesheetEnd).OrderBy(Md0025StartDate).ThenBy(Md0025EndDate).ToList();
+                periodScope.workScheduleGenProrate = PYCACHE.hr_md_emp_md0025.Where(periodScope.IsWorkScheduleInPeriod).OrderBy(Md0025StartKey).ThenBy(Md0025EndKey).ToList();
+                List<hr_md_emp_md0125> personalDayType = PYCACHE.hr_md_emp_md0125.Where(periodScope.IsPersonalDayTypeInPeriod).ToList();
+                List<PersonalWorkShedule> wsDay = personalDayType.SelectMany(periodScope.WorkSchedules, PairDayTypeAssignment).SelectMany(DayTypesParallel, PairAssignmentDayType).Where(IsMatchingDayType).Select(ToPersonalWorkSchedule).ToList();
+                List<PersonalWorkShedule> wsCal = wsCalConf.SelectMany(periodScope.CalendarWorkSchedules, PairCalendarScheduleAlt).SelectMany(CalendarDayTypesAlt, PairCalendarDayTypeAlt).Where(periodScope.IsCalendarDayInSchedule).Select(ToCalendarWorkScheduleAlt).ToList();
+                periodScope.personalWorkShedule = wsDay.Concat(wsCal.Where(x => !wsDay.Any(y => y.DateSpecified == x.DateSpecified))).Where(periodScope.IsDayUpToTimesheetEnd).ToList();
+                wsDay = personalDayType.SelectMany(periodScope.WorkSchedulesProrate, PairDayTypeAssignmentAlt).SelectMany(DayTypesParallelAlt, PairAssignmentDayTypeAlt).Where(IsMatchingDayTypeAlt).Select(ToPersonalWorkScheduleAlt).ToList();
+                wsCal = wsCalConf.SelectMany(periodScope.CalendarWorkSchedulesProrate, PairCalendarSchedule).SelectMany(CalendarDayTypes, PairCalendarDayType).Where(periodScope.IsCalendarDayInPeriod).Select(ToCalendarWorkSchedule).ToList();
+                List<PersonalWorkShedule> workShedule = wsDay.Concat(wsCal.Where(x => !wsDay.Any(y => y.DateSpecified == x.DateSpecified))).Where(periodScope.IsDayInPeriod).ToList();
 
                 //prorate for hiring / resignation inside the period
-                string prorateMethod = GetPayrollParam(cw.stStartPeriod, cw.stEndPeriod, "PRORATEMETHOD");
-                string prorateBase = GetPayrollParam(cw.stStartPeriod, cw.stEndPeriod, "PRORATEBASE");
-                hr_md_emp_md0002 hiring = empAssignment.Where(cw.aru).FirstOrDefault();
-                e<hr_md_emp_md0002, base_cust_ref_emp_status> resign = hiring == null ? empAssignment.SelectMany(cv.aqd, PairEmployeeStatus).Where(cw.arv).FirstOrDefault()
-                    : empAssignment.SelectMany(cv.aqe, PairEmployeeStatus).Where(cw.arw).FirstOrDefault();
+                string prorateMethod = GetPayrollParam(periodScope.stStartPeriod, periodScope.stEndPeriod, "PRORATEMETHOD");
+                string prorateBase = GetPayrollParam(periodScope.stStartPeriod, periodScope.stEndPeriod, "PRORATEBASE");
+                hr_md_emp_md0002 hiring = empAssignment.Where(periodScope.IsHiringInPeriod).FirstOrDefault();
+                Pair<hr_md_emp_md0002, base_cust_ref_emp_status> resign = hiring == null ? empAssignment.SelectMany(employeeScope.EmpStatusWithoutHiring, PairEmployeeStatus).Where(periodScope.IsNonPayrollStatusInPeriod).FirstOrDefault()
+                    : empAssignment.SelectMany(employeeScope.EmpStatusAfterHiring, PairEmployeeStatus).Where(periodScope.IsNonPayrollStatusInPeriodAfterHiring).FirstOrDefault();
                 decimal workDay = 1;
                 decimal baseDay = 1;
                 if (hiring != null && resign != null)
                 {
-                    workDay = GetWorkingDayHiringResign(cw.personalWorkShedule, resign.x.start_date, cw.stEndPeriod, cw.stStartPeriod, hiring.start_date, prorateMethod);
-                    baseDay = GetBaseProrateHiring(cw.personalWorkShedule, workShedule, workShedule, prorateMethod, prorateBase, cw.stStartPeriod, cw.stEndPeriod);
+                    workDay = GetWorkingDayHiringResign(periodScope.personalWorkShedule, resign.x.start_date, periodScope.stEndPeriod, periodScope.stStartPeriod, hiring.start_date, prorateMethod);
+                    baseDay = GetBaseProrateHiring(periodScope.personalWorkShedule, workShedule, workShedule, prorateMethod, prorateBase, periodScope.stStartPeriod, periodScope.stEndPeriod);
                 }
                 else if (hiring != null)
                 {
-                    workDay = GetWorkingDayHiring(cw.personalWorkShedule, workShedule, hiring.start_date, cw.stEndPeriod, prorateMethod);
-                    baseDay = GetBaseProrateHiring(cw.personalWorkShedule, workShedule, workShedule, prorateMethod, prorateBase, cw.stStartPeriod, cw.stEndPeriod);
+                    workDay = GetWorkingDayHiring(periodScope.personalWorkShedule, workShedule, hiring.start_date, periodScope.stEndPeriod, prorateMethod);
+                    baseDay = GetBaseProrateHiring(periodScope.personalWorkShedule, workShedule, workShedule, prorateMethod, prorateBase, periodScope.stStartPeriod, periodScope.stEndPeriod);
                 }
                 else if (resign != null)
                 {
                     string lastDay = Converter.DatetimeToDateStrDB8(Converter.DateStrDB8ToDatetime(resign.x.start_date).AddDays(-1));
-                    workDay = GetWorkingDayResign(cw.personalWorkShedule, cw.stStartPeriod, lastDay, cw.stStartPeriod, prorateMethod);
-                    baseDay = GetBaseProrateResign(cw.personalWorkShedule, workShedule, prorateMethod, prorateBase, cw.stStartPeriod, cw.stEndPeriod);
+                    workDay = GetWorkingDayResign(periodScope.personalWorkShedule, periodScope.stStartPeriod, lastDay, periodScope.stStartPeriod, prorateMethod);
+                    baseDay = GetBaseProrateResign(periodScope.personalWorkShedule, workShedule, prorateMethod, prorateBase, periodScope.stStartPeriod, periodScope.stEndPeriod);
                 }
 
                 //regular pay
-                cw.regularPayroll = GetRegularPayMD(user.EmpID, _landscape, cw.stStartPeriod, cw.stEndPeriod, user.PeriodType, _userId, PYCACHE);
+                periodScope.regularPayroll = GetRegularPayMD(user.EmpID, _landscape, periodScope.stStartPeriod, periodScope.stEndPeriod, user.PeriodType, _userId, PYCACHE);
                 if (workDay != baseDay)
                 {
                     periodLog.children.Add(CreateLog(string.Format("Prorate ({0}/{1}) : {2} / {3}", prorateMethod, prorateBase, workDay, baseDay), "icon-report_link"));
-                    foreach (WageType item in cw.regularPayroll)
+                    foreach (WageType item in periodScope.regularPayroll)
                     {
                         item.Rate = baseDay == 0 ? 0 : item.Rate * workDay / baseDay;
                         item.Amount = SolreraRound(item.Number * item.Rate, 0, "D");
                     }
                 }
-                periodLog.children.Add(CreateLogWageType("Regular Pay", cw.regularPayroll));
+                periodLog.children.Add(CreateLogWageType("Regular Pay", periodScope.regularPayroll));
 
                 //additional pay
-                List<WageType> additionalPay = PYCACHE.hr_md_emp_md0005.SelectMany(cv.apz, PairWageEntry).Where(cw.aqs).OrderBy(WageEntryStartDate).ThenBy(WageEntryEndDate)
-                    .Select(ToDecryptedWageType).Select(cw.aqt).ToList();
+                List<WageType> additionalPay = PYCACHE.hr_md_emp_md0005.SelectMany(employeeScope.WageTypeConfForWageEntry, PairWageEntry).Where(periodScope.IsWageEntryInPeriod).OrderBy(WageEntryStartDate).ThenBy(WageEntryEndDate)
+                    .Select(ToDecryptedWageType).Select(periodScope.ToWageType).ToList();
                 periodLog.children.Add(CreateLogWageType("Additional Pay", additionalPay));
 
                 List<WageType> wtData = new List<WageType>();
-                wtData.AddRange(cw.regularPayroll);
+                wtData.AddRange(periodScope.regularPayroll);
                 wtData.AddRange(additionalPay);
 
                 PayrollLog valuationLog = CreateLog("Valuation", "icon-book_go");
                 valuationLog.leaf = false;
                 periodLog.children.Add(valuationLog);
-                BacaTarifWageTypeI1(cw.stStartPeriod, cw.stEndPeriod, ref wtData, ref valuationLog, PYCACHE);
-                BacaTarifWageTypeI2(cw.stStartPeriod, cw.stEndPeriod, payBasic, ref wtData, ref valuationLog, PYCACHE);
+                BacaTarifWageTypeI1(periodScope.stStartPeriod, periodScope.stEndPeriod, ref wtData, ref valuationLog, PYCACHE);
+                BacaTarifWageTypeI2(periodScope.stStartPeriod, periodScope.stEndPeriod, payBasic, ref wtData, ref valuationLog, PYCACHE);
 
                 //foreign currency into the payroll currency
                 if (wtData.Any(HasForeignWageType))
-                    GenerateForeignWT(ref wtData, true, convTypeCurrHRPayroll, cw.stStartPeriod.Substring(0, 6) + pyDate, defaultCurrPayroll, defaultCurrPayroll, PYCACHE);
+                    GenerateForeignWT(ref wtData, true, convTypeCurrHRPayroll, periodScope.stStartPeriod.Substring(0, 6) + pyDate, defaultCurrPayroll, defaultCurrPayroll, PYCACHE);
 
                 //overtime and absence
-                overtimeData = PYCACHE.hr_md_emp_md0016.Where(cw.aro).ToList();
-                absenceData = PYCACHE.hr_md_emp_md0018.Where(cw.arn).ToList();
-                List<PersonalOvertime> personalOvertime = overtimeData.SelectMany(cw.arp, (x, y) => new e<hr_md_emp_md0016, hr_md_emp_md0025>(x, y))
-                    .Where(a => a.y.start_date.CompareTo(a.x.start_date) <= 0 && a.y.end_date.CompareTo(a.x.start_date) >= 0).Select(cw.arq).ToList();
-                List<WageType> overtimeWT = GetOvertimeDataWT(cw.stStartPeriod, cw.stEndPeriod, overtimeBracketConf, wageTypesConf.Where(cw.aqn).ToList(), personalOvertime, false).ToList();
+                overtimeData = PYCACHE.hr_md_emp_md0016.Where(periodScope.IsOvertimeInWindow).ToList();
+                absenceData = PYCACHE.hr_md_emp_md0018.Where(periodScope.IsAbsenceInTimesheetPeriod).ToList();
+                List<PersonalOvertime> personalOvertime = overtimeData.SelectMany(periodScope.OvertimeWorkSchedules, (x, y) => new Pair<hr_md_emp_md0016, hr_md_emp_md0025>(x, y))
+                    .Where(a => a.y.start_date.CompareTo(a.x.start_date) <= 0 && a.y.end_date.CompareTo(a.x.start_date) >= 0).Select(periodScope.ToPersonalOvertime).ToList();
+                List<WageType> overtimeWT = GetOvertimeDataWT(periodScope.stStartPeriod, periodScope.stEndPeriod, overtimeBracketConf, wageTypesConf.Where(periodScope.IsWageTypeConfInPeriod).ToList(), personalOvertime, false).ToList();
                 wtData.AddRange(overtimeWT);
                 periodLog.children.Add(CreateLogWageType(string.Format("Overtime ({0} entries), Absence ({1} entries)", overtimeData.Count, absenceData.Count), overtimeWT));
 
                 //cumulation, then the valuation on it
-                cw.cumulationWT = GetCumulationWT(wtData, cw.stStartPeriod, cw.stEndPeriod);
-                periodLog.children.Add(CreateLogWageType("Cumulation", cw.cumulationWT));
-                BacaTarifWageTypeI3(cw.cumulationWT, ref wtData, ref valuationLog);
+                periodScope.cumulationWT = GetCumulationWT(wtData, periodScope.stStartPeriod, periodScope.stEndPeriod);
+                periodLog.children.Add(CreateLogWageType("Cumulation", periodScope.cumulationWT));
+                BacaTarifWageTypeI3(periodScope.cumulationWT, ref wtData, ref valuationLog);
 
                 //jamsostek / pension contributions on their base cumulation
-                cw.personalJamsostek = jamsPensConf;
-                List<WageType> jamsostekWT = wageTypesConf.Where(cw.aqn).SelectMany(cw.arx, (x, y) => new e<hr_cu0300, base_cust_ref_jamsostek_pension>(x, y)).Where(a => a.x.code == a.y.employer_wt)
-                    .SelectMany(cw.ary, (a, z) => new cr<e<hr_cu0300, base_cust_ref_jamsostek_pension>, WageType>(a, z)).Where(a => a.z.Code == a.apl().x.@base).Select(cw.arz).ToList();
+                periodScope.personalJamsostek = jamsPensConf;
+                List<WageType> jamsostekWT = wageTypesConf.Where(periodScope.IsWageTypeConfInPeriod).SelectMany(periodScope.JamsostekRules, (x, y) => new Pair<hr_cu0300, base_cust_ref_jamsostek_pension>(x, y)).Where(a => a.x.code == a.y.employer_wt)
+                    .SelectMany(periodScope.CumulationWageTypes, (a, z) => new Pair<Pair<hr_cu0300, base_cust_ref_jamsostek_pension>, WageType>(a, z)).Where(a => a.y.Code == a.x.x.@base).Select(periodScope.ToContributionWageType).ToList();
                 wtData.AddRange(jamsostekWT);
                 periodLog.children.Add(CreateLogWageType("Jamsostek / Pension", jamsostekWT));
 
                 //thr: months of service below a year give its share
-                cw.thrWTCodeSplit = thrWTCode.Split(',');
-                cw.thrWT = wtData.Where(x => cw.thrWTCodeSplit.Contains(x.Code)).FirstOrDefault();
-                string joinDate = PYCACHE.hr_md_emp_md0039.Where(cv.aqf).OrderBy(Md0039StartDate).ThenBy(Md0039EndDate).Select(Md0039StartDate).FirstOrDefault();
-                if (cw.thrWT != null && joinDate != null)
+                periodScope.thrWTCodeSplit = thrWTCode.Split(',');
+                periodScope.thrWT = wtData.Where(x => periodScope.thrWTCodeSplit.Contains(x.Code)).FirstOrDefault();
+                string joinDate = PYCACHE.hr_md_emp_md0039.Where(employeeScope.IsJoinDateRecord).OrderBy(Md0039StartDate).ThenBy(Md0039EndDate).Select(Md0039StartDate).FirstOrDefault();
+                if (periodScope.thrWT != null && joinDate != null)
                 {
                     DateTime dtJoin = Converter.DateStrDB8ToDatetime(joinDate);
-                    DateTime dtEnd = Converter.DateStrDB8ToDatetime(cw.stEndPeriod);
+                    DateTime dtEnd = Converter.DateStrDB8ToDatetime(periodScope.stEndPeriod);
                     int masaKerja = (dtEnd.Year - dtJoin.Year) * 12 + dtEnd.Month - dtJoin.Month;
                     if (masaKerja < 12)
                     {
-                        cw.thrWT.Rate = masaKerja < 0 ? 0 : cw.thrWT.Rate * masaKerja / 12;
-                        cw.thrWT.Amount = SolreraRound(cw.thrWT.Number * cw.thrWT.Rate, 0, "D");
+                        periodScope.thrWT.Rate = masaKerja < 0 ? 0 : periodScope.thrWT.Rate * masaKerja / 12;
+                        periodScope.thrWT.Amount = SolreraRound(periodScope.thrWT.Number * periodScope.thrWT.Rate, 0, "D");
                     }
-                    periodLog.children.Add(CreateLog(LogFromWageType(cw.thrWT) + " ==> THR (" + masaKerja + " months)", "icon-report_link"));
+                    periodLog.children.Add(CreateLog(LogFromWageType(periodScope.thrWT) + " ==> THR (" + masaKerja + " months)", "icon-report_link"));
                 }
 
-                GenerateNumberDynamic(ref wtData, ref valuationLog, cw.stEndPeriod, user.EmpID, PYCACHE);
+                GenerateNumberDynamic(ref wtData, ref valuationLog, periodScope.stEndPeriod, user.EmpID, PYCACHE);
                 VerifyAndRoundingWT(ref wtData);
                 wtData = wtData.GroupBy(WageTypeCode).Select(SumWageTypeGroup).ToList();
 
@@ -215,7 +215,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 List<WageType> taxSubsidyWT = grossUp.Select(a => a.x).ToList();
                 for (int i = 0; i < 100 && grossUp.Count > 0; i++)
                 {
-                    List<WageType> taxWT = HitungPajak(db, user, cv.periodPay, periodRun, true, empAssignment, payBasic, wtData, taxSubsidyWT, ref taxLog, false, PYCACHE);
+                    List<WageType> taxWT = HitungPajak(db, user, employeeScope.periodPay, periodRun, true, empAssignment, payBasic, wtData, taxSubsidyWT, ref taxLog, false, PYCACHE);
                     decimal diff = 0;
                     foreach (Pair<WageType, hr_cu0300> a in grossUp)
                     {
@@ -226,7 +226,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     }
                     if (diff == 0) break;
                 }
-                List<WageType> result = HitungPajak(db, user, cv.periodPay, periodRun, false, empAssignment, payBasic, wtData, taxSubsidyWT, ref taxLog, true, PYCACHE);
+                List<WageType> result = HitungPajak(db, user, employeeScope.periodPay, periodRun, false, empAssignment, payBasic, wtData, taxSubsidyWT, ref taxLog, true, PYCACHE);
                 periodLog.children.Add(taxLog);
                 periodLog.children.Add(CreateLogWageType("Result", result));
 
@@ -238,13 +238,13 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     run_period_year = periodRun.Substring(0, 4), run_period_month = periodRun.Substring(4, 2), wage_type = x.Code,
                     rate = x.Rate.ToString(CultureInfo.InvariantCulture), amount = x.Amount.ToString(CultureInfo.InvariantCulture)
                 }));
-                cw.regularPayroll = result;
-                List<hr_tr0301_cum_new> cumPeriod = cumulationConf.SelectMany(cw.ars, (x, y) => new e<hr_cu0305, WageType>(x, y)).Where(cw.art).Select(a => new hr_tr0301_cum_new
+                periodScope.regularPayroll = result;
+                List<hr_tr0301_cum_new> cumPeriod = cumulationConf.SelectMany(periodScope.CumulationRegularPayroll, (x, y) => new Pair<hr_cu0305, WageType>(x, y)).Where(periodScope.IsCumulationRuleInPeriod).Select(a => new hr_tr0301_cum_new
                 {
                     landscape = _landscape, employee_id = user.EmpID, pay_period_year = period.year, pay_period_month = period.month,
                     run_period_year = periodRun.Substring(0, 4), run_period_month = periodRun.Substring(4, 2), wage_type = a.y.Code, cum_wt_code = a.x.wage_type_cum,
                     rate = (a.y.Amount * a.x.percentage.Value / 100).ToString(CultureInfo.InvariantCulture),
-                    amount = (a.y.Amount * a.x.percentage.Value / 100 + user.cumPayroll.Where(x => x.cum_wt_code == a.x.wage_type_cum && x.wage_type == a.y.Code && x.pay_period_year == period.year && x.pay_period_month == cw.monthBeforeAwalPeriodPay)
+                    amount = (a.y.Amount * a.x.percentage.Value / 100 + user.cumPayroll.Where(x => x.cum_wt_code == a.x.wage_type_cum && x.wage_type == a.y.Code && x.pay_period_year == period.year && x.pay_period_month == periodScope.monthBeforeAwalPeriodPay)
                         .OrderByDescending(GetCumulativePayPeriod).ThenByDescending(GetCumulativeRunPeriod).Select(GetCumulativeAmount).Select(x => string.IsNullOrEmpty(x) ? 0 : decimal.Parse(x, CultureInfo.InvariantCulture)).FirstOrDefault()).ToString(CultureInfo.InvariantCulture)
                 }).ToList();
                 // the next pay period and the tax read them as the latest cumulation
@@ -252,15 +252,15 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 cumRows.AddRange(cumPeriod);
 
                 //retro: difference to the last result of the pay period
-                if (cv.periodPay.CompareTo(periodRun) < 0)
+                if (employeeScope.periodPay.CompareTo(periodRun) < 0)
                 {
-                    List<hr_tr0301_new> prevResult = user.monthlyPayroll.Where(cv.aqg).OrderByDescending(GetSummaryRunPeriod1).ToList();
+                    List<hr_tr0301_new> prevResult = user.monthlyPayroll.Where(employeeScope.IsPayPeriodResult).OrderByDescending(GetSummaryRunPeriod1).ToList();
                     List<WageType> retroWT = result.Concat(wageTypesConf.Where(x => prevResult.Select(GetRetroWageTypeCode).Contains(x.code) && !result.Any(y => y.Code == x.code)).Select(CreateRetroWageType)).ToList();
                     foreach (WageType item in retroWT)
                     {
                         decimal delta = item.Amount - prevResult.Where(x => x.wage_type == item.Code).Select(x => decimal.Parse(x.amount, CultureInfo.InvariantCulture)).FirstOrDefault();
                         if (delta != 0)
-                            user.WTDeltaRetro.Add(new WageType { Code = item.Code, StartDate = cw.stStartPeriod, EndDate = cw.stEndPeriod, Description = item.Description, Number = 1, Rate = delta, Amount = delta, Configuration = item.Configuration });
+                            user.WTDeltaRetro.Add(new WageType { Code = item.Code, StartDate = periodScope.stStartPeriod, EndDate = periodScope.stEndPeriod, Description = item.Description, Number = 1, Rate = delta, Amount = delta, Configuration = item.Configuration });
                     }
                 }
                 else
@@ -282,11 +282,11 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                 // a repeated run replaces the results of its run period
                 string runYear = periodRun.Substring(0, 4);
                 string runMonth = periodRun.Substring(4, 2);
-                foreach (hr_tr0300_new item in db.hr_tr0300_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear).ToList().Where(cv.aqj))
+                foreach (hr_tr0300_new item in db.hr_tr0300_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear).ToList().Where(employeeScope.IsRunPeriodHeader))
                     db.hr_tr0300_new.DeleteObject(item);
-                foreach (hr_tr0301_new item in db.hr_tr0301_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear).ToList().Where(cv.aqk))
+                foreach (hr_tr0301_new item in db.hr_tr0301_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear).ToList().Where(employeeScope.IsRunPeriodResult))
                     db.hr_tr0301_new.DeleteObject(item);
-                foreach (hr_tr0301_cum_new item in db.hr_tr0301_cum_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear).ToList().Where(cv.aql))
+                foreach (hr_tr0301_cum_new item in db.hr_tr0301_cum_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear).ToList().Where(employeeScope.IsRunPeriodCumulation))
                     db.hr_tr0301_cum_new.DeleteObject(item);
                 foreach (hr_tr0301_retro_new item in db.hr_tr0301_retro_new.Where(x => x.landscape == _landscape && x.employee_id == user.EmpID && x.run_period_year == runYear && x.run_period_month == runMonth).ToList())
                     db.hr_tr0301_retro_new.DeleteObject(item);
