@@ -88,7 +88,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         akhirPeriodDate = akhirPeriodDate.AddDays(duration);
                         break;
                     case "W":
-                        akhirPeriodDate = akhirPeriodDate.AddDays((double)(duration * 7));
+                        akhirPeriodDate = akhirPeriodDate.AddDays(duration * 7);
                         break;
                     case "M":
                         akhirPeriodDate = akhirPeriodDate.AddMonths(duration);
@@ -343,7 +343,6 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
         private decimal GetTotalJam(string ws_type, string day_type, string wage_type, string overtime_type, string day_before_flag, string intervallow, string intervalhigh, string time_start, string time_end)
         {
-            decimal num = new decimal(0);
             //check time allowed calculate into overtime or not
             if (overtime_type == "A")
             {
@@ -383,18 +382,16 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
 
             //hitung jam
             int hasil_jam, m_akhir, m_mulai, menit;
-            hasil_jam = int.Parse((t_akhir - t_mulai).ToString());
+            hasil_jam = t_akhir - t_mulai;
             m_akhir = int.Parse(time_end.Substring(2, 2));
             m_mulai = int.Parse(time_start.Substring(2, 2));
             // Minutes may come out negative when the end minute is below the start minute; the
             // negative part is subtracted from the hour total, so 0845 to 1015 gives 200 - 50 =
             // 150.
-            menit = int.Parse((m_akhir - m_mulai).ToString());
+            menit = m_akhir - m_mulai;
             // The result is hours times 100 plus minutes scaled to hundredths of an hour, e.g.
             // 0800 to 1030 gives 2*100 + 30*100/60 = 250, meaning 2.5 hours.
-            num = (decimal)(hasil_jam * 100d) + (decimal)(menit * 100 / 60d);
-
-            return num;
+            return (decimal)(hasil_jam * 100d) + (decimal)(menit * 100 / 60d);
         }
 
         #endregion

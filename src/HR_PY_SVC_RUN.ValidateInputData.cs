@@ -128,7 +128,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                         // Warns when the new amount is at least double the previous one, e.g. 1000
                         // before and 2000 now. A zero new amount never warns, but a previous
                         // amount of zero makes any nonzero new amount warn.
-                        if (((new decimal(2)) * currAmount) <= amount && amount != new decimal(0))
+                        if (2 * currAmount <= amount && amount != 0)
                         {
                             message.type = "W";
                             message.action = "1";
@@ -154,7 +154,7 @@ namespace SoldeVex.ZentaRa.Extended.HR.PYSVC.BusinessComponent
                     {
                         decimal currAmount = ecn == "1" ? decimal.Parse(SQLUtil.SDE(d.amount, "ENCRYPTION_KEY_PLACEHOLDER")) : decimal.Parse(d.amount);
 
-                        if (((new decimal(2)) * currAmount) <= amount && amount != new decimal(0))
+                        if (2 * currAmount <= amount && amount != 0)
                         {
                             message.type = "W";
                             message.action = "1";
